@@ -1,0 +1,338 @@
+namespace AcciseAuto.TelematicoProva {
+    using System;
+    
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ServiceModel.ServiceContractAttribute(Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it", ConfigurationName="TelematicoProva.TelematicoFtpWsBindingImpl")]
+    public interface TelematicoFtpWsBindingImpl {
+        
+        [System.ServiceModel.OperationContractAttribute(Action="ls", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        [return: System.ServiceModel.MessageParameterAttribute(Name="lsReturn")]
+        lsResponse ls(lsRequest request);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="ls", ReplyAction="*")]
+        System.Threading.Tasks.Task<lsResponse> lsAsync(lsRequest request);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="dir", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        [return: System.ServiceModel.MessageParameterAttribute(Name="dirReturn")]
+        dirResponse dir(dirRequest request);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="dir", ReplyAction="*")]
+        System.Threading.Tasks.Task<dirResponse> dirAsync(dirRequest request);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="getlog", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        [return: System.ServiceModel.MessageParameterAttribute(Name="getlogReturn")]
+        getlogResponse getlog(getlogRequest request);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="getlog", ReplyAction="*")]
+        System.Threading.Tasks.Task<getlogResponse> getlogAsync(getlogRequest request);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="get", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        [return: System.ServiceModel.MessageParameterAttribute(Name="getReturn")]
+        getResponse get(getRequest request);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="get", ReplyAction="*")]
+        System.Threading.Tasks.Task<getResponse> getAsync(getRequest request);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="put", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        [return: System.ServiceModel.MessageParameterAttribute(Name="putReturn")]
+        putResponse put(putRequest request);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="put", ReplyAction="*")]
+        System.Threading.Tasks.Task<putResponse> putAsync(putRequest request);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="mget", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        [return: System.ServiceModel.MessageParameterAttribute(Name="mgetReturn")]
+        mgetResponse mget(mgetRequest request);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="mget", ReplyAction="*")]
+        System.Threading.Tasks.Task<mgetResponse> mgetAsync(mgetRequest request);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="dirIvistoAnnullati", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        [return: System.ServiceModel.MessageParameterAttribute(Name="pattern")]
+        dirIvistoAnnullatiResponse dirIvistoAnnullati(dirIvistoAnnullatiRequest request);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="dirIvistoAnnullati", ReplyAction="*")]
+        System.Threading.Tasks.Task<dirIvistoAnnullatiResponse> dirIvistoAnnullatiAsync(dirIvistoAnnullatiRequest request);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="getIvistoAnnullati", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        [return: System.ServiceModel.MessageParameterAttribute(Name="getIvistoAnnullatiReturn")]
+        getIvistoAnnullatiResponse getIvistoAnnullati(getIvistoAnnullatiRequest request);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="getIvistoAnnullati", ReplyAction="*")]
+        System.Threading.Tasks.Task<getIvistoAnnullatiResponse> getIvistoAnnullatiAsync(getIvistoAnnullatiRequest request);
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.9037.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it")]
+    public partial class lsResponse {
+        
+        private lsResponseItem[] lsReturnField;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute("lsReturn", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public lsResponseItem[] lsReturn {
+            get {
+                return this.lsReturnField;
+            }
+            set {
+                this.lsReturnField = value;
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.9037.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it")]
+    public partial class lsResponseItem {
+        
+        private System.DateTime dataField;
+        
+        private long dimensioneField;
+        
+        private string nomeField;
+        
+        /// <remarks/>
+        public System.DateTime data {
+            get {
+                return this.dataField;
+            }
+            set {
+                this.dataField = value;
+            }
+        }
+        
+        /// <remarks/>
+        public long dimensione {
+            get {
+                return this.dimensioneField;
+            }
+            set {
+                this.dimensioneField = value;
+            }
+        }
+        
+        /// <remarks/>
+        public string nome {
+            get {
+                return this.nomeField;
+            }
+            set {
+                this.nomeField = value;
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.9037.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it")]
+    public partial class dirResponse {
+        
+        private dirResponseItem[] dirReturnField;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute("dirReturn", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public dirResponseItem[] dirReturn {
+            get {
+                return this.dirReturnField;
+            }
+            set {
+                this.dirReturnField = value;
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.9037.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it")]
+    public partial class dirResponseItem {
+        
+        private System.DateTime dataField;
+        
+        private long dimensioneField;
+        
+        private string nomeField;
+        
+        /// <remarks/>
+        public System.DateTime data {
+            get {
+                return this.dataField;
+            }
+            set {
+                this.dataField = value;
+            }
+        }
+        
+        /// <remarks/>
+        public long dimensione {
+            get {
+                return this.dimensioneField;
+            }
+            set {
+                this.dimensioneField = value;
+            }
+        }
+        
+        /// <remarks/>
+        public string nome {
+            get {
+                return this.nomeField;
+            }
+            set {
+                this.nomeField = value;
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.9037.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it")]
+    public partial class getlogResponse {
+        
+        private byte[] getlogReturnField;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute(DataType="base64Binary", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public byte[] getlogReturn {
+            get {
+                return this.getlogReturnField;
+            }
+            set {
+                this.getlogReturnField = value;
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.9037.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it")]
+    public partial class getResponse {
+        
+        private byte[] getReturnField;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute(DataType="base64Binary", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public byte[] getReturn {
+            get {
+                return this.getReturnField;
+            }
+            set {
+                this.getReturnField = value;
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.9037.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it")]
+    public partial class putResponse {
+        
+        private string putReturnField;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute("putReturn", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public string putReturn {
+            get {
+                return this.putReturnField;
+            }
+            set {
+                this.putReturnField = value;
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.9037.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it")]
+    public partial class mgetResponse {
+        
+        private byte[][] mgetReturnField;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute("mgetReturn", DataType="base64Binary", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public byte[][] mgetReturn {
+            get {
+                return this.mgetReturnField;
+            }
+            set {
+                this.mgetReturnField = value;
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.9037.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it")]
+    public partial class dirIvistoAnnullatiResponse {
+        
+        private string patternField;
+        
+        /// <remarks/>
+        public string pattern {
+            get {
+                return this.patternField;
+            }
+            set {
+                this.patternField = value;
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.9037.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it")]
+    public partial class getIvistoAnnullatiResponse {
+        
+        private byte[] getIvistoAnnullatiReturnField;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute(DataType="base64Binary", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public byte[] getIvistoAnnullatiReturn {
+            get {
+                return this.getIvistoAnnullatiReturnField;
+            }
+            set {
+                this.getIvistoAnnullatiReturnField = value;
+            }
+        }
+    }
+}
