@@ -365,10 +365,10 @@ namespace AcciseAuto.Classi
 
                 // The signing-certificate-v2 attribute holds the SHA-256 hash of the signer's DER
                 // certificate. This ties the signature to that exact certificate.
-                SigningCertificateV2 wPropSCV2 = new SigningCertificateV2(new[] { new EssCertIDv2(new AlgorithmIdentifier(NistObjectIdentifiers.IdSha256), new SHA256Managed().ComputeHash(cert.RawData)) });
+                SigningCertificateV2 wPropSCV2 = new SigningCertificateV2(new[] { new EssCertIDv2(new Org.BouncyCastle.Asn1.X509.AlgorithmIdentifier(NistObjectIdentifiers.IdSha256), new SHA256Managed().ComputeHash(cert.RawData)) });
                 // The attribute is added to the signed attributes, so it is covered by the
                 // signature itself.
-                AttributeTable wSignedAttrGenByUs = new AttributeTable(new Asn1EncodableVector(new Asn1Encodable[] { new Org.BouncyCastle.Asn1.Cms.Attribute(PkcsObjectIdentifiers.IdAASigningCertificateV2, new DerSet(wPropSCV2)) }));
+                Org.BouncyCastle.Asn1.Cms.AttributeTable wSignedAttrGenByUs = new Org.BouncyCastle.Asn1.Cms.AttributeTable(new Asn1EncodableVector(new Asn1Encodable[] { new Org.BouncyCastle.Asn1.Cms.Attribute(PkcsObjectIdentifiers.IdAASigningCertificateV2, new DerSet(wPropSCV2)) }));
 
                 CmsSignedDataGenWithRsaCsp wGen = new CmsSignedDataGenWithRsaCsp();
 

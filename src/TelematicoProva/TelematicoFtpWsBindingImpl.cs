@@ -77,28 +77,6 @@ namespace AcciseAuto.TelematicoProva {
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it")]
-    public partial class lsResponse {
-        
-        private lsResponseItem[] lsReturnField;
-        
-        /// <remarks/>
-        [System.Xml.Serialization.XmlElementAttribute("lsReturn", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
-        public lsResponseItem[] lsReturn {
-            get {
-                return this.lsReturnField;
-            }
-            set {
-                this.lsReturnField = value;
-            }
-        }
-    }
-    
-    /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.9037.0")]
-    [System.SerializableAttribute()]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it")]
     public partial class lsResponseItem {
         
         private System.DateTime dataField;
@@ -134,28 +112,6 @@ namespace AcciseAuto.TelematicoProva {
             }
             set {
                 this.nomeField = value;
-            }
-        }
-    }
-    
-    /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.9037.0")]
-    [System.SerializableAttribute()]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it")]
-    public partial class dirResponse {
-        
-        private dirResponseItem[] dirReturnField;
-        
-        /// <remarks/>
-        [System.Xml.Serialization.XmlElementAttribute("dirReturn", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
-        public dirResponseItem[] dirReturn {
-            get {
-                return this.dirReturnField;
-            }
-            set {
-                this.dirReturnField = value;
             }
         }
     }
@@ -210,56 +166,12 @@ namespace AcciseAuto.TelematicoProva {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it")]
-    public partial class getlogResponse {
-        
-        private byte[] getlogReturnField;
-        
-        /// <remarks/>
-        [System.Xml.Serialization.XmlElementAttribute(DataType="base64Binary", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
-        public byte[] getlogReturn {
-            get {
-                return this.getlogReturnField;
-            }
-            set {
-                this.getlogReturnField = value;
-            }
-        }
-    }
-    
-    /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.9037.0")]
-    [System.SerializableAttribute()]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it")]
-    public partial class getResponse {
-        
-        private byte[] getReturnField;
-        
-        /// <remarks/>
-        [System.Xml.Serialization.XmlElementAttribute(DataType="base64Binary", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
-        public byte[] getReturn {
-            get {
-                return this.getReturnField;
-            }
-            set {
-                this.getReturnField = value;
-            }
-        }
-    }
-    
-    /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.9037.0")]
-    [System.SerializableAttribute()]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it")]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="putResponse", WrapperNamespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it", IsWrapped=true)]
     public partial class putResponse {
         
         private string putReturnField;
         
-        /// <remarks/>
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it", Order=0)]
         [System.Xml.Serialization.XmlElementAttribute("putReturn", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
         public string putReturn {
             get {
@@ -276,12 +188,12 @@ namespace AcciseAuto.TelematicoProva {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it")]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="mgetResponse", WrapperNamespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it", IsWrapped=true)]
     public partial class mgetResponse {
         
         private byte[][] mgetReturnField;
         
-        /// <remarks/>
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it", Order=0)]
         [System.Xml.Serialization.XmlElementAttribute("mgetReturn", DataType="base64Binary", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
         public byte[][] mgetReturn {
             get {
@@ -298,12 +210,13 @@ namespace AcciseAuto.TelematicoProva {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it")]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="dirIvistoAnnullatiResponse", WrapperNamespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it", IsWrapped=true)]
     public partial class dirIvistoAnnullatiResponse {
         
         private string patternField;
         
-        /// <remarks/>
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
         public string pattern {
             get {
                 return this.patternField;
@@ -319,12 +232,12 @@ namespace AcciseAuto.TelematicoProva {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it")]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="getIvistoAnnullatiResponse", WrapperNamespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it", IsWrapped=true)]
     public partial class getIvistoAnnullatiResponse {
         
         private byte[] getIvistoAnnullatiReturnField;
         
-        /// <remarks/>
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it", Order=0)]
         [System.Xml.Serialization.XmlElementAttribute(DataType="base64Binary", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
         public byte[] getIvistoAnnullatiReturn {
             get {

@@ -4,6 +4,7 @@ namespace AcciseAuto.TelematicoReale {
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ServiceModel.ServiceContractAttribute(Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it", ConfigurationName="TelematicoReale.TelematicoFtpWsBindingImpl")]
+    [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
     public interface TelematicoFtpWsBindingImpl {
         
         [System.ServiceModel.OperationContractAttribute(Action="ls", ReplyAction="*")]
@@ -50,14 +51,14 @@ namespace AcciseAuto.TelematicoReale {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it")]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="lsResponse", WrapperNamespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it", IsWrapped=true)]
     public partial class lsResponse {
         
-        private lsResponseItem[] lsReturnField;
+        private string lsReturnField;
         
-        /// <remarks/>
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it", Order=0)]
         [System.Xml.Serialization.XmlElementAttribute("lsReturn", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
-        public lsResponseItem[] lsReturn {
+        public string lsReturn {
             get {
                 return this.lsReturnField;
             }
@@ -117,14 +118,14 @@ namespace AcciseAuto.TelematicoReale {
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it")]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="dirResponse", WrapperNamespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it", IsWrapped=true)]
     public partial class dirResponse {
         
-        private dirResponseItem[] dirReturnField;
+        private string dirReturnField;
         
-        /// <remarks/>
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it", Order=0)]
         [System.Xml.Serialization.XmlElementAttribute("dirReturn", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
-        public dirResponseItem[] dirReturn {
+        public string dirReturn {
             get {
                 return this.dirReturnField;
             }
@@ -185,7 +186,7 @@ namespace AcciseAuto.TelematicoReale {
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it")]
-    public partial class getlogResponse {
+    public partial class getlogResponseBody {
         
         private byte[] getlogReturnField;
         
@@ -207,7 +208,7 @@ namespace AcciseAuto.TelematicoReale {
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it")]
-    public partial class getResponse {
+    public partial class getResponseBody {
         
         private byte[] getReturnField;
         
@@ -229,7 +230,7 @@ namespace AcciseAuto.TelematicoReale {
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it")]
-    public partial class putResponse {
+    public partial class putResponseBody {
         
         private string putReturnField;
         
@@ -251,13 +252,13 @@ namespace AcciseAuto.TelematicoReale {
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it")]
-    public partial class mgetResponse {
+    public partial class mgetResponseBody {
         
-        private byte[][] mgetReturnField;
+        private byte[] mgetReturnField;
         
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute("mgetReturn", DataType="base64Binary", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
-        public byte[][] mgetReturn {
+        public byte[] mgetReturn {
             get {
                 return this.mgetReturnField;
             }
