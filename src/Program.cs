@@ -38,7 +38,8 @@ namespace AcciseAuto
                         // An underscore stands for an empty month, passed on as "".
                         lMese = (lArg[3] == "_") ? "" : lArg[3];
                         lTipoFile = Convert.ToInt32(lArg[4]);
-                        cEad mEad = new cEad(lUserID, lAccount, lAnno, lMese, lTipoFile, "", "");
+                        cEad mEad = new cEad(lUserID, lAccount, lAnno, lMese, lTipoFile, "name=ARCPROCDB", "name=AZIENDADB");
+                        mEad.CodiceDitta = Properties.Settings.Default.CodiceDitta;
                         mEad.PreparaInviaFile("", false);
                     }
 
@@ -51,7 +52,8 @@ namespace AcciseAuto
                         // day 15; a shorter string or a non-digit part throws and ends in the
                         // message box.
                         lData = new System.DateTime(Convert.ToInt32(lArg[2].Substring(0, 4)), Convert.ToInt32(lArg[2].Substring(4, 2)), Convert.ToInt32(lArg[2].Substring(6, 2)));
-                        CAccise lInc = new CAccise(lUserID, lDeposito, lData, "", "");
+                        CAccise lInc = new CAccise(lUserID, lDeposito, lData, "name=ARCPROCDB", "name=AZIENDADB");
+                        lInc.CodiceDitta = Properties.Settings.Default.CodiceDitta;
                         lInc.PreparaInviaFile();
                     }
                 }

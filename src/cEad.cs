@@ -2080,6 +2080,7 @@ namespace AcciseAuto
 
                 //Esegue le operazioni una per volta se le varie parti sono andati a buon fine
                 Esito = LeggiImpostazioni();
+                if (SoloCalcoloCauzione) CartellaDestinazione = CARTELLADESTINAZIONE;
                 if (Esito)
                     Esito = CaricaDocumento();
                 if (Esito && !SoloCalcoloCauzione)

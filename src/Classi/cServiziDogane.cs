@@ -51,7 +51,7 @@ namespace AcciseAuto.Classi
             // lifetime of the instance.
             if (bUsaAmbienteReale)
             {
-                EndpointAddress wEndpointAddress = new EndpointAddress(@"https://ws-telematico.agenziadogane.it:443/TelematicoFtpEjbHttpRouter/TelematicoFtpWsBindingImplService");
+                EndpointAddress wEndpointAddress = new EndpointAddress(Properties.Settings.Default.IndirizzoTelematicoReale);
                 BasicHttpBinding wBasicHttpBinding = new BasicHttpBinding()
                 {
                     MessageEncoding = WSMessageEncoding.Mtom,
@@ -72,7 +72,7 @@ namespace AcciseAuto.Classi
           }
             else
             {
-                EndpointAddress wEndpointAddress = new EndpointAddress(@"https://ws-telematicoprova.agenziadogane.it:443/TelematicoFtpEjbHttpRouter/TelematicoFtpWsBindingImplService");
+                EndpointAddress wEndpointAddress = new EndpointAddress(Properties.Settings.Default.IndirizzoTelematicoProva);
                 BasicHttpBinding wBasicHttpBinding = new BasicHttpBinding()
                 {
                     MessageEncoding = WSMessageEncoding.Mtom,

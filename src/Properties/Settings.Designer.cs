@@ -255,5 +255,32 @@ namespace AcciseAuto.Properties {
                 return ((string)(this["UtenteTelematico"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string CodiceDitta {
+            get {
+                return ((string)(this["CodiceDitta"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://ws-telematicoprova.agenziadogane.it:443/TelematicoFtpEjbHttpRouter/TelematicoFtpWsBindingImplService")]
+        public string IndirizzoTelematicoProva {
+            get {
+                return ((string)(this["IndirizzoTelematicoProva"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://ws-telematico.agenziadogane.it:443/TelematicoFtpEjbHttpRouter/TelematicoFtpWsBindingImplService")]
+        public string IndirizzoTelematicoReale {
+            get {
+                return ((string)(this["IndirizzoTelematicoReale"]));
+            }
+        }
     }
 }
