@@ -30,6 +30,9 @@ namespace AcciseAuto.Tests
             Esegui(Azienda, schema);
             Esegui(Arcproc, schema);
             AppDomain.CurrentDomain.SetData("DataDirectory", Cartella);
+            // Under the test runner the settings come from the defaults, not from this assembly's config.
+            Properties.Settings.Default["IndirizzoTelematicoProva"] = "https://localhost:8443/prova";
+            Properties.Settings.Default["IndirizzoTelematicoReale"] = "https://localhost:8443/reale";
 
             Inserisci(Arcproc, "REGPROP", new { rp_liv1 = "BS15TELE", rp_liv2 = "OPZIONI", rp_liv3 = "", rp_idut = "", rp_idaz = "", rp_idtdoc = "", rp_nomprop = "UMCartoneScatola", rp_valprop = "CT" });
             Inserisci(Azienda, "TABHHDIBE", new

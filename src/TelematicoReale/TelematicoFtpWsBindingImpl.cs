@@ -4,10 +4,10 @@ namespace AcciseAuto.TelematicoReale {
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ServiceModel.ServiceContractAttribute(Namespace="http://webservices.ftp.telematico.dogana.dogane.ag_dogane.finanze.it", ConfigurationName="TelematicoReale.TelematicoFtpWsBindingImpl")]
-    [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
     public interface TelematicoFtpWsBindingImpl {
         
         [System.ServiceModel.OperationContractAttribute(Action="ls", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         [return: System.ServiceModel.MessageParameterAttribute(Name="lsReturn")]
         lsResponse ls(lsRequest request);
         
@@ -15,6 +15,7 @@ namespace AcciseAuto.TelematicoReale {
         System.Threading.Tasks.Task<lsResponse> lsAsync(lsRequest request);
         
         [System.ServiceModel.OperationContractAttribute(Action="dir", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         [return: System.ServiceModel.MessageParameterAttribute(Name="dirReturn")]
         dirResponse dir(dirRequest request);
         
@@ -22,24 +23,28 @@ namespace AcciseAuto.TelematicoReale {
         System.Threading.Tasks.Task<dirResponse> dirAsync(dirRequest request);
         
         [System.ServiceModel.OperationContractAttribute(Action="getlog", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         getlogResponse getlog(getlogRequest request);
         
         [System.ServiceModel.OperationContractAttribute(Action="getlog", ReplyAction="*")]
         System.Threading.Tasks.Task<getlogResponse> getlogAsync(getlogRequest request);
         
         [System.ServiceModel.OperationContractAttribute(Action="get", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         getResponse get(getRequest request);
         
         [System.ServiceModel.OperationContractAttribute(Action="get", ReplyAction="*")]
         System.Threading.Tasks.Task<getResponse> getAsync(getRequest request);
         
         [System.ServiceModel.OperationContractAttribute(Action="put", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         putResponse put(putRequest request);
         
         [System.ServiceModel.OperationContractAttribute(Action="put", ReplyAction="*")]
         System.Threading.Tasks.Task<putResponse> putAsync(putRequest request);
         
         [System.ServiceModel.OperationContractAttribute(Action="mget", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         mgetResponse mget(mgetRequest request);
         
         [System.ServiceModel.OperationContractAttribute(Action="mget", ReplyAction="*")]
