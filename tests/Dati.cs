@@ -47,14 +47,16 @@ namespace AcciseAuto.Tests
             });
             Inserisci(Azienda, "tabstat", new { tb_codstat = "I", tb_desstat = "Italia", tb_siglacee = "IT" });
             Inserisci(Azienda, "TABHHAL", new { codditt = Ditta, tb_codstat = "IT", tb_iniz = new DateTime(2024, 1, 1), tb_fine = new DateTime(2024, 12, 31), tb_alvs = 20m, tb_alvt = 30m });
-            Inserisci(Azienda, "anagra", new { codditt = Ditta, an_conto = 1001, an_descr1 = "Cliente", an_stato = "I" });
-            Inserisci(Azienda, "testmag", new { codditt = Ditta, tm_tipork = "B", tm_anno = 2024, tm_serie = "", tm_numdoc = 15, tm_conto = 1001, tm_datdoc = DataDocumento });
+            Inserisci(Azienda, "anagra", new { codditt = Ditta, an_conto = 1001, an_descr1 = "Cliente", an_codfis = "RSSMRA80A01F205X", an_stato = "I" });
+            Inserisci(Azienda, "testmag", new { codditt = Ditta, tm_tipork = "B", tm_anno = 2024, tm_serie = "", tm_numdoc = 15, tm_conto = 1001, tm_datdoc = DataDocumento, tm_dtiniz = DataDocumento });
             Inserisci(Azienda, "TESTHHDAA", new
             {
                 codditt = Ditta, tm_hhtipork = "B", tm_hhanno = 2024, tm_hhserie = "", tm_hhnumdoc = 15, tm_hhnumdaa = "DAA15", tm_hhdatdoc = DataDocumento,
                 tm_hhdatacalce = DataDocumento, tm_hhtipodestinazione = 1, tm_hhtrasportounita = 1, tm_hhtrasportotarga = "AB123CD", tm_hhtrasportoinfo = "",
                 tm_hhtrasportoinfolingua = "IT", tm_hhdestdenominazione = "Cliente", tm_hhdestindirizzo = "Via Po", tm_hhdestnumcivico = "2",
-                tm_hhdestcap = "20100", tm_hhdestcitta = "Milano", tm_hhdeststato = "I", tm_hhaccisa = "IT00XYZ00002Y",
+                tm_hhdestcap = "20100", tm_hhdestcitta = "Milano", tm_hhdeststato = "I", tm_hhaccisa = "IT00XYZ00002Y", tm_hhnumfat = "F15",
+                tm_hhdatfat = DataDocumento, tm_hhtrasportopiva = "09876543210", tm_hhtrasportodenominazione = "Trasporti", tm_hhtrasportoindirizzo = "Via Po",
+                tm_hhtrasportocap = "20100", tm_hhtrasportocitta = "Milano", tm_hhtrasportolingua = "IT",
             });
             Articolo("VINO", "W300", 12m, 0.75m);
             Articolo("TAPPI", null, 0m, 0m);
@@ -64,7 +66,7 @@ namespace AcciseAuto.Tests
 
         public void Articolo(string codice, string cpa, decimal grado, decimal litri)
         {
-            Inserisci(Azienda, "artico", new { codditt = Ditta, ar_codart = codice, ar_descr = codice, ar_unmis = "BT", ar_conver = litri, ar_qtacon2 = 1m, ar_hhcpa = cpa, ar_hhgradalc = grado });
+            Inserisci(Azienda, "artico", new { codditt = Ditta, ar_codart = codice, ar_descr = codice, ar_unmis = "BT", ar_conver = litri, ar_qtacon2 = 1m, ar_hhcpa = cpa, ar_hhgradalc = grado, ar_codnomc = "22042138" });
         }
 
         public void Riga(int riga, string articolo, decimal quantita)
