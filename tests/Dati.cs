@@ -64,6 +64,22 @@ namespace AcciseAuto.Tests
             Riga(2, "TAPPI", 5m);
         }
 
+        /// <summary>A movement and a guarantee still pending (file name XXXX) for the daily account.</summary>
+        public void Pendenti()
+        {
+            Inserisci(Azienda, "MOVHHDAA", new
+            {
+                codditt = Ditta, mm_hhtipork = "B", mm_hhanno = 2024, mm_hhserie = "", mm_hhnumdoc = 15, mm_hhnumdaa = " ", mm_riga = 1, mm_dataspedizione = DataDocumento,
+                mm_progressivorecord = 7, mm_tiporecord = "C", mm_tiporichiesta = "I", mm_tiporegistro = " ", mm_codiceufficio = "IT012345", mm_numeroprotocollo = " ",
+                mm_descr1 = "Cliente", mm_codfis = "RSSMRA80A01F205X", mm_accisaintestatario = "IT00XYZ00002Y", mm_siglacee = "IT", mm_note = "", mm_tipomovimentazione = "S",
+                mm_causalemovimentazione = 16, mm_codart = "VINO", mm_quant = 1000m, mm_prodotto_cpa = "W300", mm_prodotto_nc = "22042138", mm_prodotto_taric = "", mm_prodotto_cadd = "",
+                mm_qta_lt_idrati = 750m, mm_gradoalcolico = 12m, mm_tipostoccaggio = "N", mm_volumeconfezioni = 0.75m, mm_numeroconfezioni = 1000, mm_tipodocumento = "EAD",
+                mm_numerodocumento = " ", mm_numerodas = " ", mm_posizionefiscale = "", mm_accisaerariale = 15m, mm_numprogressivodaa = 1, mm_numlocaledaa = "DAA15",
+                mm_progressivodettaglidaa = 1, mm_dataemissione = DataDocumento, mm_nomefile = "XXXX",
+            });
+            Inserisci(Azienda, "MOVHHACC", new { codditt = Ditta, ma_datagaranzia = DataDocumento, ma_tiporecord = "F", ma_tiporichiesta = "I", ma_tipogaranzia = "1", ma_cogarante = "G1", ma_impegnato = 15m, ma_disponibile = 985.5m, ma_note = "Garanzia", ma_nomefile = "XXXX" });
+        }
+
         public void Articolo(string codice, string cpa, decimal grado, decimal litri)
         {
             Inserisci(Azienda, "artico", new { codditt = Ditta, ar_codart = codice, ar_descr = codice, ar_unmis = "BT", ar_conver = litri, ar_qtacon2 = 1m, ar_hhcpa = cpa, ar_hhgradalc = grado, ar_codnomc = "22042138" });
