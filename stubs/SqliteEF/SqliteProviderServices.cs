@@ -1,8 +1,8 @@
 // Stand-in for an EF6 provider (the project's contexts were written for SQL Server, which can't be
 // had here): a small EF6 provider that hands on to SQLite through Mono's own ADO.NET provider
 // Mono.Data.Sqlite. It writes SQL only for what the project's queries and SaveChanges reach
-// (select with filter, order by, LIMIT, projection; INSERT, UPDATE, DELETE); values go in as
-// parameters, and any other expression throws NotSupportedException naming it.
+// (select with filter, order by, LIMIT, projection; INSERT, UPDATE, DELETE without store-generated
+// values); values go in as parameters, and any other expression throws NotSupportedException naming it.
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -59,30 +59,21 @@ namespace Stubs.SqliteEF
             {
                 case DbQueryCommandTree q:
                     return Sql(q.Query);
-                case DbInsertCommandTree i:
+                case DbInsertCommandTree i when i.Returning == null:
                     dmlTarget = i.Target.VariableName;
                     var sets = i.SetClauses.Cast<DbSetClause>().ToList();
-                    string insert = "INSERT INTO " + Sql(i.Target.Expression) + " (" + string.Join(", ", sets.Select(s => Sql(s.Property)))
+                    return "INSERT INTO " + Sql(i.Target.Expression) + " (" + string.Join(", ", sets.Select(s => Sql(s.Property)))
                         + ") VALUES (" + string.Join(", ", sets.Select(s => Sql(s.Value))) + ")";
-                    return insert + Returning(i.Target, i.Returning, "rowid = last_insert_rowid()");
-                case DbUpdateCommandTree u:
+                case DbUpdateCommandTree u when u.Returning == null:
                     dmlTarget = u.Target.VariableName;
-                    string where = Sql(u.Predicate);
-                    string update = "UPDATE " + Sql(u.Target.Expression) + " SET "
-                        + string.Join(", ", u.SetClauses.Cast<DbSetClause>().Select(s => Sql(s.Property) + " = " + Sql(s.Value))) + " WHERE " + where;
-                    return update + Returning(u.Target, u.Returning, where);
+                    return "UPDATE " + Sql(u.Target.Expression) + " SET "
+                        + string.Join(", ", u.SetClauses.Cast<DbSetClause>().Select(s => Sql(s.Property) + " = " + Sql(s.Value))) + " WHERE " + Sql(u.Predicate);
                 case DbDeleteCommandTree d:
                     dmlTarget = d.Target.VariableName;
                     return "DELETE FROM " + Sql(d.Target.Expression) + " WHERE " + Sql(d.Predicate);
                 default:
                     throw new NotSupportedException(tree.CommandTreeKind.ToString());
             }
-        }
-
-        string Returning(DbExpressionBinding target, DbExpression returning, string where)
-        {
-            if (returning == null) return "";
-            return "; SELECT " + Columns(returning) + " FROM " + Sql(target.Expression) + " WHERE " + where + " AND changes() > 0";
         }
 
         string Sql(DbExpression e)
@@ -99,8 +90,7 @@ namespace Stubs.SqliteEF
                     return "SELECT * FROM " + From(o.Input) + " ORDER BY "
                         + string.Join(", ", o.SortOrder.Select(k => Sql(k.Expression) + (k.Ascending ? " ASC" : " DESC")));
                 case DbLimitExpression l:
-                    string limited = l.Argument is DbScanExpression ? Sql(l.Argument) : "(" + Sql(l.Argument) + ")";
-                    return "SELECT * FROM " + limited + " LIMIT " + Sql(l.Limit);
+                    return "SELECT * FROM (" + Sql(l.Argument) + ") LIMIT " + Sql(l.Limit);
                 case DbVariableReferenceExpression v:
                     return Quote(v.VariableName);
                 case DbPropertyExpression pe:
@@ -111,19 +101,6 @@ namespace Stubs.SqliteEF
                     return "(" + Sql(c.Left) + Operators[c.ExpressionKind] + Sql(c.Right) + ")";
                 case DbAndExpression a:
                     return "(" + Sql(a.Left) + " AND " + Sql(a.Right) + ")";
-                case DbOrExpression or:
-                    return "(" + Sql(or.Left) + " OR " + Sql(or.Right) + ")";
-                case DbNotExpression n:
-                    return "(NOT " + Sql(n.Argument) + ")";
-                case DbIsNullExpression isNull:
-                    return "(" + Sql(isNull.Argument) + " IS NULL)";
-                case DbArithmeticExpression ar when ar.ExpressionKind == DbExpressionKind.UnaryMinus:
-                    return "(-" + Sql(ar.Arguments[0]) + ")";
-                case DbArithmeticExpression ar:
-                    return "(" + Sql(ar.Arguments[0]) + Operators[ar.ExpressionKind] + Sql(ar.Arguments[1]) + ")";
-                case DbCaseExpression k:
-                    return "(CASE" + string.Concat(k.When.Select((w, i) => " WHEN " + Sql(w) + " THEN " + Sql(k.Then[i])))
-                        + " ELSE " + Sql(k.Else) + " END)";
                 case DbCastExpression cast:
                     return Sql(cast.Argument);
                 case DbNullExpression _:
@@ -164,8 +141,6 @@ namespace Stubs.SqliteEF
             { DbExpressionKind.Equals, " = " }, { DbExpressionKind.NotEquals, " <> " },
             { DbExpressionKind.LessThan, " < " }, { DbExpressionKind.LessThanOrEquals, " <= " },
             { DbExpressionKind.GreaterThan, " > " }, { DbExpressionKind.GreaterThanOrEquals, " >= " },
-            { DbExpressionKind.Plus, " + " }, { DbExpressionKind.Minus, " - " }, { DbExpressionKind.Multiply, " * " },
-            { DbExpressionKind.Divide, " / " }, { DbExpressionKind.Modulo, " % " },
         };
     }
 }
