@@ -468,9 +468,9 @@ namespace AcciseAuto
                     NomeCompletoFlussoP7M_RISPOSTA = Path.Combine(CartellaDestinazione, NomeFlussoP7M_RISPOSTA);
                     NomeFlussoP7M_ESITO = NomeFlussoSenzaEstensione + ESTENSIONE_ESITO + NumeroEsitoEAD.ToString("00") + ESTENSIONE_FIRMA;
                     NomeCompletoFlussoP7M_ESITO = Path.Combine(CartellaDestinazione, NomeFlussoP7M_ESITO);
-                    // The local outcome path drops ".p7m" and is lowercased in full, folder
-                    // included. Replace removes every ".p7m" in the path, not only the final one.
-                    NomeCompletoFlusso_ESITO = NomeCompletoFlussoP7M_ESITO.ToLower().Replace(ESTENSIONE_FIRMA, "");
+                    // The local outcome file is the outcome name lowercased without ".p7m", in the
+                    // same folder.
+                    NomeCompletoFlusso_ESITO = Path.Combine(CartellaDestinazione, NomeFlussoP7M_ESITO.ToLower().Replace(ESTENSIONE_FIRMA, ""));
                     Esito = true;
                 }
                 else

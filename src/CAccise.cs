@@ -446,9 +446,9 @@ namespace AcciseAuto
                     this.NomeCompletoFlussoP7M_RISPOSTA = Path.Combine(this.CartellaDestinazione, this.NomeFlussoP7M_RISPOSTA);
                     this.NomeFlussoP7M_ESITO = this.NomeFlussoSenzaEstensione + this.ESTENSIONE_ESITO + ProgMax.ToString("00") + this.ESTENSIONE_FIRMA;
                     this.NomeCompletoFlussoP7M_ESITO = Path.Combine(this.CartellaDestinazione, this.NomeFlussoP7M_ESITO);
-                    // The local outcome path is lowercased as a whole, folder included, and every
-                    // ".p7m" in it is removed, not just the final one.
-                    this.NomeCompletoFlusso_ESITO = NomeCompletoFlussoP7M_ESITO.ToLower().Replace(this.ESTENSIONE_FIRMA, "");
+                    // The local outcome file is the outcome name lowercased without ".p7m", in the
+                    // same folder.
+                    this.NomeCompletoFlusso_ESITO = Path.Combine(this.CartellaDestinazione, this.NomeFlussoP7M_ESITO.ToLower().Replace(this.ESTENSIONE_FIRMA, ""));
 
                     Esito = true;
                 }

@@ -880,7 +880,7 @@ namespace AcciseAuto
                     NomeCompletoFlussoP7M_RISPOSTA = Path.Combine(CartellaDestinazione, NomeFlussoP7M_RISPOSTA);
                     NomeFlussoP7M_ESITO = NomeFlussoSenzaEstensione + ESTENSIONE_ESITO + NumeroProgressivoFile.ToString("00") + ESTENSIONE_FIRMA;
                     NomeCompletoFlussoP7M_ESITO = Path.Combine(CartellaDestinazione, NomeFlussoP7M_ESITO);
-                    NomeCompletoFlusso_ESITO = NomeCompletoFlussoP7M_ESITO.ToLower().Replace(ESTENSIONE_FIRMA, "");
+                    NomeCompletoFlusso_ESITO = Path.Combine(CartellaDestinazione, NomeFlussoP7M_ESITO.ToLower().Replace(ESTENSIONE_FIRMA, ""));
                     Esito = true;
                 }
                 else
@@ -986,7 +986,7 @@ namespace AcciseAuto
                 //Cancella da azienda
                 using (AZIENDADB dbAzienda = new AZIENDADB(ConnessioneAzienda))
                 {
-                    foreach (MOVHHDAA ele in dbAzienda.dsMOVHHDAA.Where(f => f.mm_hhtipork == mm_tipork & f.mm_hhanno == mm_anno & f.mm_hhserie == mm_serie & f.mm_hhnumdoc == mm_numdoc))
+                    foreach (MOVHHDAA ele in dbAzienda.dsMOVHHDAA.Where(f => f.mm_hhtipork == mm_tipork & f.mm_hhanno == mm_anno & f.mm_hhserie == mm_serie & f.mm_hhnumdoc == mm_numdoc & f.codditt == CodiceDitta))
                     {
                         dbAzienda.dsMOVHHDAA.Remove(ele);
                     }

@@ -470,9 +470,9 @@ namespace AcciseAuto
                     NomeCompletoFlussoP7M_RISPOSTA = Path.Combine(CartellaDestinazione, NomeFlussoP7M_RISPOSTA);
                     NomeFlussoP7M_ESITO = NomeFlussoSenzaEstensione + ESTENSIONE_ESITO + Prog.ToString("00") + ESTENSIONE_FIRMA;
                     NomeCompletoFlussoP7M_ESITO = Path.Combine(CartellaDestinazione, NomeFlussoP7M_ESITO);
-                    // The whole path is lowercased, folder included, and ".p7m" is removed. The
-                    // local outcome file is therefore the unsigned name, such as abcd0305.j01.
-                    NomeCompletoFlusso_ESITO = NomeCompletoFlussoP7M_ESITO.ToLower().Replace(ESTENSIONE_FIRMA, "");
+                    // The file name is lowercased and ".p7m" is removed. The local outcome file
+                    // is therefore the unsigned name, such as abcd0305.j01, in the same folder.
+                    NomeCompletoFlusso_ESITO = Path.Combine(CartellaDestinazione, NomeFlussoP7M_ESITO.ToLower().Replace(ESTENSIONE_FIRMA, ""));
 
                     Ret = true;
                 }

@@ -496,10 +496,9 @@ namespace AcciseAuto
                     NomeFlussoP7M_ESITO = NomeFlussoSenzaEstensione + ESTENSIONE_ESITO + NumeroProgressivo.ToString("00") + ESTENSIONE_FIRMA;
                     NomeCompletoFlussoP7M_ESITO = Path.Combine(CartellaDestinazione, NomeFlussoP7M_ESITO);
 
-                    // The whole path, folder included, is lower-cased before ".p7m" is removed.
-                    // For example, "X:\Out\ABCD0305.J03.p7m" becomes "x:\out\abcd0305.j03". On
-                    // Windows, case does not matter for file paths.
-                    NomeCompletoFlusso_ESITO = NomeCompletoFlussoP7M_ESITO.ToLower().Replace(ESTENSIONE_FIRMA, "");
+                    // The file name, not the folder, is lower-cased before ".p7m" is removed.
+                    // For example, "X:\Out\ABCD0305.J03.p7m" becomes "X:\Out\abcd0305.j03".
+                    NomeCompletoFlusso_ESITO = Path.Combine(CartellaDestinazione, NomeFlussoP7M_ESITO.ToLower().Replace(ESTENSIONE_FIRMA, ""));
                     Risultato = true;
                 }
                 else

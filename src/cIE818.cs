@@ -372,10 +372,9 @@ namespace AcciseAuto {
                     NomeCompletoFlussoP7M_RISPOSTA = System.IO.Path.Combine(CartellaDestinazione, NomeFlussoP7M_RISPOSTA);
                     NomeFlussoP7M_ESITO = NomeFlussoSenzaEstensione + ESTENSIONE_ESITO + numeroDocumento.ToString("00") + ESTENSIONE_FIRMA;
                     NomeCompletoFlussoP7M_ESITO = System.IO.Path.Combine(CartellaDestinazione, NomeFlussoP7M_ESITO);
-                    // The local outcome path is the outcome path in lower case with ".p7m"
-                    // removed, for example "...\abcd0305.j01". The lower-casing applies to the
-                    // whole path, folder included.
-                    NomeCompletoFlusso_ESITO = NomeCompletoFlussoP7M_ESITO.ToLower().Replace(ESTENSIONE_FIRMA, "");
+                    // The local outcome path is the outcome file name in lower case with ".p7m"
+                    // removed, for example "...\abcd0305.j01", in the same folder.
+                    NomeCompletoFlusso_ESITO = System.IO.Path.Combine(CartellaDestinazione, NomeFlussoP7M_ESITO.ToLower().Replace(ESTENSIONE_FIRMA, ""));
                     esito = true;
                 } else {
                     esito = false;

@@ -23,7 +23,8 @@ namespace AcciseAuto.Tests
 
         public Dati()
         {
-            Cartella = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "accise-" + Path.GetRandomFileName())).FullName + "/";
+            // A folder name with capitals: paths are case-sensitive here.
+            Cartella = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "Accise-" + Path.GetRandomFileName(), "Uscita")).FullName + "/";
             Azienda = Cartella + "AZIENDA.db";
             Arcproc = Cartella + "ARCPROC.db";
             string schema = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema.sql"));

@@ -11,6 +11,9 @@ namespace AcciseAuto.Tests
         {
             var dati = new Dati();
             dati.Pendenti();
+            // The same document's row of another company, already sent.
+            Dati.Esegui(dati.Azienda, "CREATE TEMP TABLE altra AS SELECT * FROM MOVHHDAA; UPDATE altra SET codditt = 'ALTRA', mm_nomefile = 'ZX990101.C01';"
+                + " INSERT INTO MOVHHDAA SELECT * FROM altra");
             string oggi = DateTime.Today.ToString("yyyyMMdd"), nome = "AB12" + oggi.Substring(4) + ".C01";
 
             Programma.Avvia(dati, "PROVA|B|2024|_|15");
@@ -19,8 +22,9 @@ namespace AcciseAuto.Tests
             Assert.StartsWith("OK|ARC:", risultato);
             Assert.Contains("Cauzione calcolata: 15", risultato);
             Assert.True(File.Exists(dati.Cartella + nome + ".p7m"));
-            // The document's MOVHHDAA rows are written again: the earlier row is gone.
-            Assert.Equal("1|0", Dati.Leggi(dati.Azienda, "SELECT count(*) || '|' || max(mm_progressivorecord) FROM MOVHHDAA"));
+            // The document's MOVHHDAA rows are written again: the earlier row is gone, the other company's stays.
+            Assert.Equal("1|0", Dati.Leggi(dati.Azienda, "SELECT count(*) || '|' || max(mm_progressivorecord) FROM MOVHHDAA WHERE codditt = 'DITTA1'"));
+            Assert.Equal("ZX990101.C01", Dati.Leggi(dati.Azienda, "SELECT mm_nomefile FROM MOVHHDAA WHERE codditt = 'ALTRA'"));
             // Header (fixed width) and the A record; the line without CPA is left out.
             string[] righe = File.ReadAllLines(dati.Cartella + nome);
             Assert.Equal(2, righe.Length);

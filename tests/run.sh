@@ -3,7 +3,6 @@
 # customs-service stand-in started on https://localhost:8443 for them and stopped after.
 set -euo pipefail
 cd "$(dirname "$0")/.."
-export MONO_IOMAP=all
 dotnet build tests/AcciseAuto.Tests.csproj -nologo -v q
 servizio=tests/bin/servizio
 rm -rf "$servizio/file"
