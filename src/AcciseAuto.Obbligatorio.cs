@@ -150,9 +150,8 @@ namespace AcciseAuto
                         SPEDITORENUMEROCIVICO = parametriditta.tb_speditorenumerocivico;
                         SPEDITOREINDIRIZZO = parametriditta.tb_speditoreindirizzo;
                         SPEDITORECONTOGARANZIA = parametriditta.tb_speditorecontogaranzia;
-                        // Value throws when the column is null. The exception is caught below, so
-                        // the whole load fails.
-                        TIPOLOGIAGARANTI = parametriditta.tb_tipologiagaranti.Value;
+                        // A null column reads as 0; signing and sending do not use it.
+                        TIPOLOGIAGARANTI = parametriditta.tb_tipologiagaranti.GetValueOrDefault();
                         SPEDITORETIPOLOGIAGARANZIA = parametriditta.tb_speditoretipologiagaranzia;
                         LUOGOSPEDLOCALITA = parametriditta.tb_luogospedlocalita;
                         LUOGOSPEDCAP = parametriditta.tb_luogospedcap;
@@ -585,7 +584,8 @@ namespace AcciseAuto
         /// <summary>
         /// This runs the steps in a fixed order: settings, checks, names, signing, upload. Each
         /// step runs only if the previous one succeeded. The result is always written to
-        /// RisultatoEAD.txt in the destination folder, prefixed with "OK|" on success. CodiceDitta
+        /// RisultatoEAD.txt in the destination folder (in the working folder when a failure comes
+        /// before the folder is known), prefixed with "OK|" on success. CodiceDitta
         /// must be set before calling, because it selects the company row.
         /// </summary>
         public void PreparaInviaFile()
@@ -607,9 +607,8 @@ namespace AcciseAuto
                 if (!esito)
                 {
                     // If the failure happened before ControllaParametri set CartellaDestinazione,
-                    // it is null here. In that case Path.Combine throws and the exception is
-                    // rethrown to the caller.
-                    using (TextWriter tw = File.CreateText(Path.Combine(CartellaDestinazione, "RisultatoEAD.txt")))
+                    // it is null here and the file goes to the working folder.
+                    using (TextWriter tw = File.CreateText(Path.Combine(CartellaDestinazione ?? "", "RisultatoEAD.txt")))
                     {
                         tw.WriteLine(MessaggioRitorno);
                         tw.Flush();

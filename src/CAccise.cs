@@ -132,8 +132,7 @@ namespace AcciseAuto
                 using (ModelDB.AZIENDADB db = new ModelDB.AZIENDADB(ConnessioneAzienda))
                 {
                     this.MOVIMENTI = new System.Collections.Generic.List<ModelDB.MOVHHDAA>();
-                    // This filter and sort must match InserisceNomeFile exactly. Otherwise the
-                    // rows marked as sent can differ from the rows written to the file.
+                    // InserisceNomeFile marks exactly these rows as sent.
                     foreach (ModelDB.MOVHHDAA record in db.dsMOVHHDAA.Where(f => f.mm_nomefile == "XXXX"
                                                                               && f.codditt == this.CodiceDitta).
                                                                        OrderBy(f => f.mm_dataspedizione).
@@ -1002,9 +1001,8 @@ namespace AcciseAuto
         }
 
         /// <summary>
-        /// Stamps the sent file name on the pending rows by running the same "XXXX" query again,
-        /// not by reusing the loaded lists. A row that became pending after CaricaDocumento is
-        /// marked too, even though it was not in the file.
+        /// Stamps the sent file name on the rows loaded by CaricaDocumento, the ones written to
+        /// the file. A row that became pending after CaricaDocumento stays pending.
         /// </summary>
         private bool InserisceNomeFile()
         {
@@ -1014,11 +1012,9 @@ namespace AcciseAuto
             {
                 using (ModelDB.AZIENDADB db = new ModelDB.AZIENDADB(ConnessioneAzienda))
                 {
-                    foreach (ModelDB.MOVHHDAA record in db.dsMOVHHDAA.Where(f => f.mm_nomefile == "XXXX"
-                                                                              && f.codditt == this.CodiceDitta).
-                                                                    OrderBy(f => f.mm_dataspedizione).
-                                                                    ThenBy(f => f.mm_progressivorecord))
+                    foreach (ModelDB.MOVHHDAA record in this.MOVIMENTI)
                     {
+                        db.dsMOVHHDAA.Attach(record);
                         record.mm_nomefile = this.NomeFlusso;
                         // Any blank tax code is replaced with a single space before saving.
                         if (string.IsNullOrWhiteSpace(record.mm_codfis))
@@ -1034,10 +1030,9 @@ namespace AcciseAuto
                 // stay pending.
                 using (ModelDB.AZIENDADB db = new ModelDB.AZIENDADB(ConnessioneAzienda))
                 {
-                    foreach (ModelDB.MOVHHACC record in db.dsMOVHHACC.Where(f => f.ma_nomefile == "XXXX"
-                                                                              && f.codditt == this.CodiceDitta).
-                                                                    OrderBy(f => f.ma_datagaranzia))
+                    foreach (ModelDB.MOVHHACC record in this.GARANZIE)
                     {
+                        db.dsMOVHHACC.Attach(record);
                         record.ma_nomefile = this.NomeFlusso;
                     }
 

@@ -418,8 +418,7 @@ namespace AcciseAuto
                             }
 
                             // If no band matched, the generic rate is used. tb_alvs.Value throws
-                            // when it is null, and the catch then leaves ImportoAccisa at 0 and
-                            // adds nothing to the total.
+                            // when it is null, and the catch then fails the document load.
                             if ((ImportoAccisaLitroIpotetico == 999))/*Se non ho selezionato l'importo per fascia uso quello generico*/
                             {
                                 ImportoAccisaLitroIpotetico = ALIQUOTE.tb_alvs.Value;
@@ -517,6 +516,7 @@ namespace AcciseAuto
             catch (Exception x)
             {
                 MessaggioRitorno += "Errore calcolo cauzione: " + x.Message + Environment.NewLine + x.StackTrace + Environment.NewLine;
+                throw;
             }
         }
 
@@ -655,7 +655,7 @@ namespace AcciseAuto
                     Esito = false;
                 }
                 // A missing folder leaves CartellaDestinazione unset, and the final write of
-                // RisultatoEAD.txt then depends on it.
+                // RisultatoEAD.txt then goes to the working folder.
                 if (!Directory.Exists(CARTELLADESTINAZIONE))
                 {
                     MessaggioRitorno += "Manca la cartella di destinazione" + Environment.NewLine;
@@ -921,6 +921,8 @@ namespace AcciseAuto
                         if (TIPOFILE == "IE815")
                         {
                             Riga = RecordEAD(CORPO[0], 1);
+                            if (Riga == "")
+                                throw new Exception("Errore RecordEAD");
                             tw.WriteLine(Riga);
 
                             if (CORPO.Count() > 1)
@@ -1868,7 +1870,7 @@ namespace AcciseAuto
                     Lingua = "fr";
                     break;
                 case "BG":
-                    Lingua = "bt";
+                    Lingua = "bg";
                     break;
                 case "CY":
                     Lingua = "gr";
@@ -2096,10 +2098,11 @@ namespace AcciseAuto
                 MessaggioRitorno += Environment.NewLine;
                 MessaggioRitorno += string.Format("Cauzione calcolata: {0:N2}", ImportoCauzioneCalcolato) + Environment.NewLine;
                 // The result file starts with "OK|" only on success. Otherwise it holds the
-                // accumulated messages. Both cases end with the computed guarantee.
+                // accumulated messages, in the working folder when a failure comes before the
+                // destination folder is known. Both cases end with the computed guarantee.
                 if (!Esito)
                 {
-                    using (TextWriter tw = File.CreateText(Path.Combine(CartellaDestinazione, "RisultatoEAD.txt")))
+                    using (TextWriter tw = File.CreateText(Path.Combine(CartellaDestinazione ?? "", "RisultatoEAD.txt")))
                     {
                         tw.WriteLine(MessaggioRitorno);
                         tw.Flush();

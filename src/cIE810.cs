@@ -172,7 +172,7 @@ namespace AcciseAuto
                         SPEDITORENUMEROCIVICO = DatoTABHHDIBE.tb_speditorenumerocivico;
                         SPEDITOREINDIRIZZO = DatoTABHHDIBE.tb_speditoreindirizzo;
                         SPEDITORECONTOGARANZIA = DatoTABHHDIBE.tb_speditorecontogaranzia;
-                        TIPOLOGIAGARANTI = (int)DatoTABHHDIBE.tb_tipologiagaranti;
+                        TIPOLOGIAGARANTI = DatoTABHHDIBE.tb_tipologiagaranti.GetValueOrDefault();
                         SPEDITORETIPOLOGIAGARANZIA = DatoTABHHDIBE.tb_speditoretipologiagaranzia;
                         LUOGOSPEDLOCALITA = DatoTABHHDIBE.tb_luogospedlocalita;
                         LUOGOSPEDCAP = DatoTABHHDIBE.tb_luogospedcap;
@@ -767,12 +767,12 @@ namespace AcciseAuto
 
                 if (Ret) Ret = InviaFlusso(AmbienteReale);
                 #endregion
-                // RisultatoEAD.txt in the destination folder is overwritten on every run. A
-                // leading "OK|" marks success, and the accumulated messages follow it in both
-                // cases.
+                // RisultatoEAD.txt in the destination folder (the working folder when a failure
+                // comes before the folder is known) is overwritten on every run. A leading "OK|"
+                // marks success, and the accumulated messages follow it in both cases.
                 if (!Ret)
                 {
-                    using (TextWriter tw = File.CreateText(Path.Combine(CartellaDestinazione, "RisultatoEAD.txt")))
+                    using (TextWriter tw = File.CreateText(Path.Combine(CartellaDestinazione ?? "", "RisultatoEAD.txt")))
                     {
                         tw.WriteLine(this.MessaggioRitorno);
                         tw.Flush();

@@ -161,10 +161,8 @@ namespace AcciseAuto
                         SPEDITORENUMEROCIVICO = DatiDogana.tb_speditorenumerocivico;
                         SPEDITOREINDIRIZZO = DatiDogana.tb_speditoreindirizzo;
                         SPEDITORECONTOGARANZIA = DatiDogana.tb_speditorecontogaranzia;
-                        // Calling .Value on a null tb_tipologiagaranti throws
-                        // InvalidOperationException. The catch below then turns it into a settings
-                        // failure.
-                        TIPOLOGIAGARANTI = DatiDogana.tb_tipologiagaranti.Value;
+                        // A null tb_tipologiagaranti reads as 0; this job does not use it.
+                        TIPOLOGIAGARANTI = DatiDogana.tb_tipologiagaranti.GetValueOrDefault();
                         SPEDITORETIPOLOGIAGARANZIA = DatiDogana.tb_speditoretipologiagaranzia;
                         LUOGOSPEDLOCALITA = DatiDogana.tb_luogospedlocalita;
                         LUOGOSPEDCAP = DatiDogana.tb_luogospedcap;
@@ -764,6 +762,7 @@ namespace AcciseAuto
             Risultato.Append(ele.GaranziaProprietarioTipologia); // 1=OGU, 2=GUD, 3= Conto
             Risultato.Append('\t');
             Risultato.Append('\t'); // Lingua nella quale è redatta l’eventuale dichiarazione di impegno ad estinguere
+            Risultato.Append('\t');
 
             // The number of lots is always written as "000"; this record carries no lot
             // sub-records.
@@ -914,7 +913,8 @@ namespace AcciseAuto
         /// Runs the whole job in a fixed order: read settings, validate, pick a file name, write,
         /// sign, send. Each step runs only if all the earlier ones succeeded, because each depends
         /// on fields the one before fills in. The outcome always goes to RisultatoEAD.txt in the
-        /// destination folder, overwriting any earlier copy. On success the text starts with "OK|",
+        /// destination folder (the working folder when a failure comes before the folder is
+        /// known), overwriting any earlier copy. On success the text starts with "OK|",
         /// which is how a reader of the file tells success from failure.
         /// </summary>
         public void PreparaInviaFile()
@@ -939,7 +939,7 @@ namespace AcciseAuto
                 if (ok) ok = InviaFlusso(AmbienteReale);
                 if (!ok)
                 {
-                    using (TextWriter TW = File.CreateText(Path.Combine(CartellaDestinazione, "RisultatoEAD.txt")))
+                    using (TextWriter TW = File.CreateText(Path.Combine(CartellaDestinazione ?? "", "RisultatoEAD.txt")))
                     {
                         TW.WriteLine(MessaggioRitorno);
                         TW.Flush();

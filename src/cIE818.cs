@@ -141,7 +141,7 @@ namespace AcciseAuto {
                         SPEDITORENUMEROCIVICO = pHHDIBE.tb_speditorenumerocivico;
                         SPEDITOREINDIRIZZO = pHHDIBE.tb_speditoreindirizzo;
                         SPEDITORECONTOGARANZIA = pHHDIBE.tb_speditorecontogaranzia;
-                        TIPOLOGIAGARANTI = pHHDIBE.tb_tipologiagaranti.Value;
+                        TIPOLOGIAGARANTI = pHHDIBE.tb_tipologiagaranti.GetValueOrDefault();
 						SPEDITORETIPOLOGIAGARANZIA = pHHDIBE.tb_speditoretipologiagaranzia;
                         LUOGOSPEDLOCALITA = pHHDIBE.tb_luogospedlocalita;
                         LUOGOSPEDCAP = pHHDIBE.tb_luogospedcap;
@@ -237,7 +237,7 @@ namespace AcciseAuto {
                 }
                 // The user code must be exactly 4 characters, because it starts both the file name
                 // and the header line.
-                if (CODICEUA.Length != 4) {
+                if ((CODICEUA ?? "").Length != 4) {
                     MessaggioRitorno = MessaggioRitorno + "Lunghezza errata codice utente abilitato. Deve essere di 4 caratteri. " + Environment.NewLine;
                     esito = false;
                 } else CodiceUA = CODICEUA;
@@ -716,8 +716,9 @@ namespace AcciseAuto {
         /// sign it, upload it and read the outcome. Each step runs only if the previous one
         /// returned true, so the first failure stops the chain and its messages stay in
         /// MessaggioRitorno. A result file named RisultatoEAD.txt is always written in the
-        /// destination folder. On success its text starts with "OK|", otherwise it holds only the
-        /// accumulated messages.
+        /// destination folder (the working folder when a failure comes before the folder is
+        /// known). On success its text starts with "OK|", otherwise it holds only the accumulated
+        /// messages.
         /// </summary>
         public void PreparaInviaFile() {
             try {
@@ -730,7 +731,7 @@ namespace AcciseAuto {
                 if (esito) esito = InviaFlusso(AmbienteReale);
 
                 if (!esito) {
-                    using (System.IO.TextWriter tw = System.IO.File.CreateText(System.IO.Path.Combine(CartellaDestinazione, "RisultatoEAD.txt"))) {
+                    using (System.IO.TextWriter tw = System.IO.File.CreateText(System.IO.Path.Combine(CartellaDestinazione ?? "", "RisultatoEAD.txt"))) {
                         tw.WriteLine(MessaggioRitorno);
                         tw.Flush();
                         tw.Close();

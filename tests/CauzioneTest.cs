@@ -15,8 +15,14 @@ namespace AcciseAuto.Tests
 
             // 1000 bottles * 0.75 l = 750 l at 20 per 1000 l
             Assert.Equal(15.00m, ead.ImportoCauzioneCalcolato);
+            Assert.StartsWith("OK|", File.ReadAllText(Path.Combine(dati.Cartella, "RisultatoEAD.txt")));
             Assert.Contains("Cauzione calcolata: 15", File.ReadAllText(Path.Combine(dati.Cartella, "RisultatoEAD.txt")));
             Assert.Empty(Directory.GetFiles(dati.Cartella, "AB12*"));
+
+            // A generic rate the wine needs is missing: the computation fails instead of counting 0.
+            Dati.Esegui(dati.Azienda, "UPDATE TABHHAL SET tb_alvs = NULL");
+            new cEad("PROVA", "B", 2024, "", 15, "name=ARCPROCDB", "name=AZIENDADB") { CodiceDitta = Dati.Ditta }.PreparaInviaFile("", true);
+            Assert.StartsWith("Errore calcolo cauzione", File.ReadAllText(Path.Combine(dati.Cartella, "RisultatoEAD.txt")));
         }
 
         // Rates per 1000 l on 750 l (generic still 20, sparkling 30); the first band that applies wins.

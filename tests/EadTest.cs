@@ -14,6 +14,8 @@ namespace AcciseAuto.Tests
             // The same document's row of another company, already sent.
             Dati.Esegui(dati.Azienda, "CREATE TEMP TABLE altra AS SELECT * FROM MOVHHDAA; UPDATE altra SET codditt = 'ALTRA', mm_nomefile = 'ZX990101.C01';"
                 + " INSERT INTO MOVHHDAA SELECT * FROM altra");
+            // A recipient in Bulgaria.
+            Dati.Esegui(dati.Azienda, "UPDATE tabstat SET tb_siglacee = 'BG'; UPDATE TABHHAL SET tb_codstat = 'BG'");
             string oggi = DateTime.Today.ToString("yyyyMMdd"), nome = "AB12" + oggi.Substring(4) + ".C01";
 
             Programma.Avvia(dati, "PROVA|B|2024|_|15");
@@ -32,6 +34,7 @@ namespace AcciseAuto.Tests
             Assert.StartsWith("IE815IT00ABC00001X     DAA15                 " + oggi + "A\t0001\t0001\t00\t000\t0\t1\t", righe[1]);
             Assert.Contains("\t0001\tG1               \t1\t15.00\t\t\t\t\t\t\t\t\t\t000\t000\t001\tI\t001\t01\tAB123CD", righe[1]);
             Assert.Contains("\t001\tW300\t22042138\t750.000\t", righe[1]);
+            Assert.Contains("\tMilano\tbg\t", righe[1]);
         }
     }
 }

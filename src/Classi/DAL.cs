@@ -222,8 +222,8 @@ namespace AcciseAuto.Classi
         /// <summary>
         /// Signs a file with the key and certificate from a PKCS#12 file and writes the CMS result
         /// to wPosFileFirmato. It returns false with the message in esito on failure; exceptions
-        /// are turned into esito instead of being thrown. Each alias is processed in turn, so ret
-        /// and esito end up reflecting the last alias handled.
+        /// are turned into esito instead of being thrown. Only aliases holding a private key sign:
+        /// CA certificates of the chain under their own aliases are passed over.
         /// </summary>
         public bool ApplicaFirmaDigitale(string wp12Path, string wPWD, string wNomeFileDaFirmare, string wPosFileFirmato, out string esito)
         {
@@ -245,6 +245,8 @@ namespace AcciseAuto.Classi
                         // A null alias becomes an empty string, so the certificate lookup below
                         // never receives null.
                         string wStringAlias = System.Convert.ToString(alias ?? "");
+                        if (!store.IsKeyEntry(wStringAlias))
+                            continue;
 
                         if (store.GetCertificate(wStringAlias) != null)
                         {
