@@ -119,15 +119,15 @@ namespace AcciseAuto
             bool Esito = true;
             try
             {
-                REGPROP ListaPRogrammi;
-                using (ARCPROCDB ArcprocDB = new ARCPROCDB(ConnessioneArcproc))
+                REGPROP Proprieta;
+                using (ARCPROCDB dbArcproc = new ARCPROCDB(ConnessioneArcproc))
                 {
                     // This reads the optional list of box units of measure and leaves it empty
                     // when the property is not found.
-                    ListaPRogrammi = ArcprocDB.dsREGPROP.Where(f => f.rp_liv1 == "BS15TELE" & f.rp_liv2 == "OPZIONI" & f.rp_nomprop == "UMCartoneScatola").FirstOrDefault();
-                    if (ListaPRogrammi != null)
+                    Proprieta = dbArcproc.dsREGPROP.Where(f => f.rp_liv1 == "BS15TELE" & f.rp_liv2 == "OPZIONI" & f.rp_nomprop == "UMCartoneScatola").FirstOrDefault();
+                    if (Proprieta != null)
                     {
-                        ELENCO_UM_SCATOLE = ListaPRogrammi.rp_valprop;
+                        ELENCO_UM_SCATOLE = Proprieta.rp_valprop;
 
                     }
                     else

@@ -142,9 +142,9 @@ namespace AcciseAuto
             bool Ret = true;
             try
             {
-                using (ARCPROCDB dge = new ARCPROCDB(this.ConnessioneArcproc))
+                using (ARCPROCDB dbArcproc = new ARCPROCDB(this.ConnessioneArcproc))
                 {
-                    REGPROP DatoRegProp = dge.dsREGPROP.FirstOrDefault(f => f.rp_liv1 == "BS15TELE" && f.rp_liv2 == "OPZIONI" && f.rp_nomprop == "UMCartoneScatola");
+                    REGPROP DatoRegProp = dbArcproc.dsREGPROP.FirstOrDefault(f => f.rp_liv1 == "BS15TELE" && f.rp_liv2 == "OPZIONI" && f.rp_nomprop == "UMCartoneScatola");
                     if (DatoRegProp != null)
                     {
                         ELENCO_UM_SCATOLE = DatoRegProp.rp_valprop;
@@ -157,11 +157,11 @@ namespace AcciseAuto
 
                 }
 
-                using (AZIENDADB dge = new AZIENDADB(this.ConnessioneAzienda))
+                using (AZIENDADB dbAzienda = new AZIENDADB(this.ConnessioneAzienda))
                 {
                     // CodiceDitta must be set before this runs, otherwise no row matches and
                     // settings are used instead.
-                    TABHHDIBE DatoTABHHDIBE = dge.dsTABHHDIBE.FirstOrDefault(f => f.tb_coddibe == 1 && f.codditt == this.CodiceDitta);
+                    TABHHDIBE DatoTABHHDIBE = dbAzienda.dsTABHHDIBE.FirstOrDefault(f => f.tb_coddibe == 1 && f.codditt == this.CodiceDitta);
                     if (DatoTABHHDIBE != null)
                     {
                         SPEDITORECFPIVA = DatoTABHHDIBE.tb_codfiscpariva;

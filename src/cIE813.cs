@@ -161,7 +161,7 @@ namespace AcciseAuto
                         SPEDITORENUMEROCIVICO = DatiDogana.tb_speditorenumerocivico;
                         SPEDITOREINDIRIZZO = DatiDogana.tb_speditoreindirizzo;
                         SPEDITORECONTOGARANZIA = DatiDogana.tb_speditorecontogaranzia;
-                        // A null tb_tipologiagaranti reads as 0; this job does not use it.
+                        // A null tb_tipologiagaranti reads as 0; the IE813 does not use it.
                         TIPOLOGIAGARANTI = DatiDogana.tb_tipologiagaranti.GetValueOrDefault();
                         SPEDITORETIPOLOGIAGARANZIA = DatiDogana.tb_speditoretipologiagaranzia;
                         LUOGOSPEDLOCALITA = DatiDogana.tb_luogospedlocalita;

@@ -120,50 +120,50 @@ namespace AcciseAuto {
                 using (ARCPROCDB dbArcproc = new ARCPROCDB(ConnessioneArcproc)) {
                     // The list comes from the registry property UMCartoneScatola. A missing entry
                     // leaves it as an empty string, never null.
-                    var pRP = dbArcproc.dsREGPROP.FirstOrDefault(f => f.rp_liv1 == "BS15TELE" && f.rp_liv2 == "OPZIONI" && f.rp_nomprop == "UMCartoneScatola");
-                    if (pRP != null) {
-                        ELENCO_UM_SCATOLE = pRP.rp_valprop;
+                    var Proprieta = dbArcproc.dsREGPROP.FirstOrDefault(f => f.rp_liv1 == "BS15TELE" && f.rp_liv2 == "OPZIONI" && f.rp_nomprop == "UMCartoneScatola");
+                    if (Proprieta != null) {
+                        ELENCO_UM_SCATOLE = Proprieta.rp_valprop;
                     } else {
                         ELENCO_UM_SCATOLE = "";
                     }
                 }
 
                 using (AZIENDADB dbAzienda = new AZIENDADB(ConnessioneAzienda)) {
-                    var pHHDIBE = dbAzienda.dsTABHHDIBE.FirstOrDefault(f => f.tb_coddibe == 1 && f.codditt == CodiceDitta);
+                    var DatiDogana = dbAzienda.dsTABHHDIBE.FirstOrDefault(f => f.tb_coddibe == 1 && f.codditt == CodiceDitta);
 
 
-                    if (pHHDIBE != null) {
-                        SPEDITORECFPIVA = pHHDIBE.tb_codfiscpariva;
-                        SPEDITOREACCISA = pHHDIBE.tb_codacc;
-                        SPEDITOREDENOMINAZIONE = pHHDIBE.tb_speditoredenominazione;
-                        SPEDITORELOCALITA = pHHDIBE.tb_speditorelocalita;
-                        SPEDITORECAP = pHHDIBE.tb_speditorecap;
-                        SPEDITORENUMEROCIVICO = pHHDIBE.tb_speditorenumerocivico;
-                        SPEDITOREINDIRIZZO = pHHDIBE.tb_speditoreindirizzo;
-                        SPEDITORECONTOGARANZIA = pHHDIBE.tb_speditorecontogaranzia;
-                        TIPOLOGIAGARANTI = pHHDIBE.tb_tipologiagaranti.GetValueOrDefault();
-						SPEDITORETIPOLOGIAGARANZIA = pHHDIBE.tb_speditoretipologiagaranzia;
-                        LUOGOSPEDLOCALITA = pHHDIBE.tb_luogospedlocalita;
-                        LUOGOSPEDCAP = pHHDIBE.tb_luogospedcap;
-                        LUOGOSPEDNUMEROCIVICO = pHHDIBE.tb_luogospednumerocivico;
-                        LUOGOSPEDINDIRIZZO = pHHDIBE.tb_luogospedindirizzo;
-                        LUOGOSPEDACCISA = pHHDIBE.tb_luogospedaccisa;
-                        LUOGOSPEDDENOMINAZIONE = pHHDIBE.tb_luogospeddenominazione;
-                        PROGRESSIVOSEDE = pHHDIBE.tb_progressivosede;
+                    if (DatiDogana != null) {
+                        SPEDITORECFPIVA = DatiDogana.tb_codfiscpariva;
+                        SPEDITOREACCISA = DatiDogana.tb_codacc;
+                        SPEDITOREDENOMINAZIONE = DatiDogana.tb_speditoredenominazione;
+                        SPEDITORELOCALITA = DatiDogana.tb_speditorelocalita;
+                        SPEDITORECAP = DatiDogana.tb_speditorecap;
+                        SPEDITORENUMEROCIVICO = DatiDogana.tb_speditorenumerocivico;
+                        SPEDITOREINDIRIZZO = DatiDogana.tb_speditoreindirizzo;
+                        SPEDITORECONTOGARANZIA = DatiDogana.tb_speditorecontogaranzia;
+                        TIPOLOGIAGARANTI = DatiDogana.tb_tipologiagaranti.GetValueOrDefault();
+						SPEDITORETIPOLOGIAGARANZIA = DatiDogana.tb_speditoretipologiagaranzia;
+                        LUOGOSPEDLOCALITA = DatiDogana.tb_luogospedlocalita;
+                        LUOGOSPEDCAP = DatiDogana.tb_luogospedcap;
+                        LUOGOSPEDNUMEROCIVICO = DatiDogana.tb_luogospednumerocivico;
+                        LUOGOSPEDINDIRIZZO = DatiDogana.tb_luogospedindirizzo;
+                        LUOGOSPEDACCISA = DatiDogana.tb_luogospedaccisa;
+                        LUOGOSPEDDENOMINAZIONE = DatiDogana.tb_luogospeddenominazione;
+                        PROGRESSIVOSEDE = DatiDogana.tb_progressivosede;
                         // A site number that is not a valid short integer, or is empty, falls back
                         // to 1.
                         if (!Int16.TryParse(PROGRESSIVOSEDE, out ProgressivoSede)) {
                             ProgressivoSede = 1;
                         }
-                        CODICEUA = pHHDIBE.tb_codiceua;
-                        UTENTETELEMATICO = pHHDIBE.tb_utentetelematico;
-                        PASSWORDKEYSTORE = pHHDIBE.tb_passwordkeystore;
-                        PASSWORDTELEMATICO = pHHDIBE.tb_passwordtelematico;
-                        TIPOIMBALLAGGIO = pHHDIBE.tb_tipoimballaggio;
-                        FILECERTIFICATO = pHHDIBE.tb_filecertificato;
-                        CARTELLADESTINAZIONE = pHHDIBE.tb_cartelladestinazione;
-                        UFFICIODOGANALE = pHHDIBE.tb_ufficiodoganale;
-                        SEZIONEDOGANALE = pHHDIBE.tb_sezionedoganale;
+                        CODICEUA = DatiDogana.tb_codiceua;
+                        UTENTETELEMATICO = DatiDogana.tb_utentetelematico;
+                        PASSWORDKEYSTORE = DatiDogana.tb_passwordkeystore;
+                        PASSWORDTELEMATICO = DatiDogana.tb_passwordtelematico;
+                        TIPOIMBALLAGGIO = DatiDogana.tb_tipoimballaggio;
+                        FILECERTIFICATO = DatiDogana.tb_filecertificato;
+                        CARTELLADESTINAZIONE = DatiDogana.tb_cartelladestinazione;
+                        UFFICIODOGANALE = DatiDogana.tb_ufficiodoganale;
+                        SEZIONEDOGANALE = DatiDogana.tb_sezionedoganale;
 
                     } else {
 
