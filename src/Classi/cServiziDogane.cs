@@ -12,8 +12,6 @@ namespace AcciseAuto.Classi
 {
     class cServiziDogane
     {
-        private const bool wTrusted = false;
-
         // WebService PROVA
         TPW.TelematicoFtpWsBindingImplClient wsProva;
         
@@ -37,8 +35,6 @@ namespace AcciseAuto.Classi
         public cServiziDogane(string UtenteTelematico, string PasswordTelematico, bool bUsaAmbienteReale)
         {
             fd = new cFirmaDigitale();
-
-            System.Net.CredentialCache ic = new System.Net.CredentialCache();
 
             // This setting is process-wide and affects every HTTP connection in the application,
             // not just these clients. The service endpoints require TLS 1.2.
@@ -392,7 +388,7 @@ namespace AcciseAuto.Classi
             }
             catch (Exception e)
             {
-                wRitorno = "Errore nell'invio del file al sito dell'Agenzia. " + e.Message; ;
+                wRitorno = "Errore nell'invio del file al sito dell'Agenzia. " + e.Message;
             }
 
             return wRitorno;
