@@ -416,18 +416,18 @@ namespace AcciseAuto
         private bool PreparaNomeFlusso()
         {
             bool Esito = false;
-            int ProgMax = 0;
+            int NumeroProgressivoFile = 0;
 
             this.NomeCompletoFlusso = "";
             try
             {
                 for(int index = 1;index < 99; index++)
                 {
-                    string FileTrovato = this.CodiceUA + DataElaborazione.ToString("MMdd") + ESTENSIONE_INVIO + index.ToString("00");
-                    if(!File.Exists(Path.Combine(CartellaDestinazione, FileTrovato)))
+                    string NomeFileDaVerificare = this.CodiceUA + DataElaborazione.ToString("MMdd") + ESTENSIONE_INVIO + index.ToString("00");
+                    if(!File.Exists(Path.Combine(CartellaDestinazione, NomeFileDaVerificare)))
                     {
-                        this.NomeCompletoFlusso = Path.Combine(CartellaDestinazione, FileTrovato);
-                        ProgMax = index;
+                        this.NomeCompletoFlusso = Path.Combine(CartellaDestinazione, NomeFileDaVerificare);
+                        NumeroProgressivoFile = index;
                         break;
                     }
                 }
@@ -441,9 +441,9 @@ namespace AcciseAuto
                     // "AB120305". The reply and outcome names add ".D03" or ".J03" and ".p7m",
                     // giving "AB120305.J03.p7m".
                     this.NomeFlussoSenzaEstensione = Path.GetFileNameWithoutExtension(this.NomeFlusso);
-                    this.NomeFlussoP7M_RISPOSTA = this.NomeFlussoSenzaEstensione + this.ESTENSIONE_RISPOSTA + ProgMax.ToString("00") + this.ESTENSIONE_FIRMA;
+                    this.NomeFlussoP7M_RISPOSTA = this.NomeFlussoSenzaEstensione + this.ESTENSIONE_RISPOSTA + NumeroProgressivoFile.ToString("00") + this.ESTENSIONE_FIRMA;
                     this.NomeCompletoFlussoP7M_RISPOSTA = Path.Combine(this.CartellaDestinazione, this.NomeFlussoP7M_RISPOSTA);
-                    this.NomeFlussoP7M_ESITO = this.NomeFlussoSenzaEstensione + this.ESTENSIONE_ESITO + ProgMax.ToString("00") + this.ESTENSIONE_FIRMA;
+                    this.NomeFlussoP7M_ESITO = this.NomeFlussoSenzaEstensione + this.ESTENSIONE_ESITO + NumeroProgressivoFile.ToString("00") + this.ESTENSIONE_FIRMA;
                     this.NomeCompletoFlussoP7M_ESITO = Path.Combine(this.CartellaDestinazione, this.NomeFlussoP7M_ESITO);
                     // The local outcome file is the outcome name lowercased without ".p7m", in the
                     // same folder.

@@ -858,13 +858,13 @@ namespace AcciseAuto
             try
             {
                 //Prepara nome file
-                for (int ProgressivoDettaglio = 1; ProgressivoDettaglio < 99; ProgressivoDettaglio++)
+                for (int i = 1; i < 99; i++)
                 {
-                    string NomeFileDaVerificare = CodiceUA + DataElaborazione.ToString("MMdd") + ESTENSIONE_INVIO + ProgressivoDettaglio.ToString("00");
+                    string NomeFileDaVerificare = CodiceUA + DataElaborazione.ToString("MMdd") + ESTENSIONE_INVIO + i.ToString("00");
                     if (!File.Exists(Path.Combine(CartellaDestinazione, NomeFileDaVerificare)))
                     {
                         NomeCompletoFlusso = Path.Combine(CartellaDestinazione, NomeFileDaVerificare);
-                        NumeroProgressivoFile = ProgressivoDettaglio;
+                        NumeroProgressivoFile = i;
                         break;
                     }
                 }

@@ -439,7 +439,7 @@ namespace AcciseAuto
         private bool PreparaNomeFlusso()
         {
             bool Esito = false;
-            int NumeroEsitoEAD = 0;
+            int NumeroProgressivoFile = 0;
             NomeCompletoFlusso = "";
             try
             {
@@ -451,8 +451,8 @@ namespace AcciseAuto
                     // The two characters after the extension's dot and first letter become the
                     // sequence number; for "X.A07" Substring(2,2) gives "07", so 7. An extension
                     // shorter than three characters makes Substring throw, which lands in the
-                    // catch below. A non-numeric pair leaves NumeroEsitoEAD at 0.
-                    int.TryParse(Path.GetExtension(NomeFlusso).Substring(2, 2), out NumeroEsitoEAD);
+                    // catch below. A non-numeric pair leaves NumeroProgressivoFile at 0.
+                    int.TryParse(Path.GetExtension(NomeFlusso).Substring(2, 2), out NumeroProgressivoFile);
 
 
                     NomeFlussoP7M = NomeFlusso + ESTENSIONE_FIRMA;
@@ -461,11 +461,11 @@ namespace AcciseAuto
                     // The reply and outcome names reuse the sequence number in two-digit form. For
                     // "X.A07", the reply is "X.D07.p7m" and the outcome is "X.J07.p7m". The letter
                     // after the dot is replaced by ".D" or ".J".
-                    NomeFlussoP7M_RISPOSTA = NomeFlussoSenzaEstensione + ESTENSIONE_RISPOSTA + NumeroEsitoEAD.ToString("00") + ESTENSIONE_FIRMA;
+                    NomeFlussoP7M_RISPOSTA = NomeFlussoSenzaEstensione + ESTENSIONE_RISPOSTA + NumeroProgressivoFile.ToString("00") + ESTENSIONE_FIRMA;
                     // CartellaDestinazione is set only when ControllaParametri finds the folder,
                     // so this step must run after that check.
                     NomeCompletoFlussoP7M_RISPOSTA = Path.Combine(CartellaDestinazione, NomeFlussoP7M_RISPOSTA);
-                    NomeFlussoP7M_ESITO = NomeFlussoSenzaEstensione + ESTENSIONE_ESITO + NumeroEsitoEAD.ToString("00") + ESTENSIONE_FIRMA;
+                    NomeFlussoP7M_ESITO = NomeFlussoSenzaEstensione + ESTENSIONE_ESITO + NumeroProgressivoFile.ToString("00") + ESTENSIONE_FIRMA;
                     NomeCompletoFlussoP7M_ESITO = Path.Combine(CartellaDestinazione, NomeFlussoP7M_ESITO);
                     // The local outcome file is the outcome name lowercased without ".p7m", in the
                     // same folder.

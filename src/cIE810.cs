@@ -442,7 +442,7 @@ namespace AcciseAuto
         private bool PreparaNomeFlusso()
         {
             bool Ret = false;
-            int Prog = 0;
+            int NumeroProgressivoFile = 0;
             NomeCompletoFlusso = "";
             try
             {
@@ -454,7 +454,7 @@ namespace AcciseAuto
                     if (!File.Exists(Path.Combine(CartellaDestinazione, NomeFileTest)))
                     {
                         NomeCompletoFlusso = Path.Combine(CartellaDestinazione, NomeFileTest);
-                        Prog = j;
+                        NumeroProgressivoFile = j;
                         break;
                     }
                 }
@@ -466,9 +466,9 @@ namespace AcciseAuto
                     // Removing ".C01" leaves "ABCD0305". That stem is the base for the response
                     // and outcome names and for the remote listing pattern.
                     NomeFlussoSenzaEstensione = Path.GetFileNameWithoutExtension(NomeFlusso);
-                    NomeFlussoP7M_RISPOSTA = NomeFlussoSenzaEstensione + ESTENSIONE_RISPOSTA + Prog.ToString("00") + ESTENSIONE_FIRMA;
+                    NomeFlussoP7M_RISPOSTA = NomeFlussoSenzaEstensione + ESTENSIONE_RISPOSTA + NumeroProgressivoFile.ToString("00") + ESTENSIONE_FIRMA;
                     NomeCompletoFlussoP7M_RISPOSTA = Path.Combine(CartellaDestinazione, NomeFlussoP7M_RISPOSTA);
-                    NomeFlussoP7M_ESITO = NomeFlussoSenzaEstensione + ESTENSIONE_ESITO + Prog.ToString("00") + ESTENSIONE_FIRMA;
+                    NomeFlussoP7M_ESITO = NomeFlussoSenzaEstensione + ESTENSIONE_ESITO + NumeroProgressivoFile.ToString("00") + ESTENSIONE_FIRMA;
                     NomeCompletoFlussoP7M_ESITO = Path.Combine(CartellaDestinazione, NomeFlussoP7M_ESITO);
                     // The file name is lowercased and ".p7m" is removed. The local outcome file
                     // is therefore the unsigned name, such as abcd0305.j01, in the same folder.

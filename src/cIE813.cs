@@ -462,7 +462,7 @@ namespace AcciseAuto
         private bool PreparaNomeFlusso()
         {
             bool Risultato = false;
-            int NumeroProgressivo = 0;
+            int NumeroProgressivoFile = 0;
 
             NomeCompletoFlusso = "";
             try
@@ -474,7 +474,7 @@ namespace AcciseAuto
                     if (!File.Exists(Path.Combine(CartellaDestinazione, NomeFlussoProva)))
                     {
                         NomeCompletoFlusso = Path.Combine(CartellaDestinazione, NomeFlussoProva);
-                        NumeroProgressivo = i;
+                        NumeroProgressivoFile = i;
                         break;
                     }
                 }
@@ -488,10 +488,10 @@ namespace AcciseAuto
                     // GetFileNameWithoutExtension drops only the last extension, so "ABCD0305.C03"
                     // gives "ABCD0305".
                     NomeFlussoSenzaEstensione = Path.GetFileNameWithoutExtension(NomeFlusso);
-                    NomeFlussoP7M_RISPOSTA = NomeFlussoSenzaEstensione + ESTENSIONE_RISPOSTA + NumeroProgressivo.ToString("00") + ESTENSIONE_FIRMA;
+                    NomeFlussoP7M_RISPOSTA = NomeFlussoSenzaEstensione + ESTENSIONE_RISPOSTA + NumeroProgressivoFile.ToString("00") + ESTENSIONE_FIRMA;
                     NomeCompletoFlussoP7M_RISPOSTA = Path.Combine(CartellaDestinazione, NomeFlussoP7M_RISPOSTA);
 
-                    NomeFlussoP7M_ESITO = NomeFlussoSenzaEstensione + ESTENSIONE_ESITO + NumeroProgressivo.ToString("00") + ESTENSIONE_FIRMA;
+                    NomeFlussoP7M_ESITO = NomeFlussoSenzaEstensione + ESTENSIONE_ESITO + NumeroProgressivoFile.ToString("00") + ESTENSIONE_FIRMA;
                     NomeCompletoFlussoP7M_ESITO = Path.Combine(CartellaDestinazione, NomeFlussoP7M_ESITO);
 
                     // The file name, not the folder, is lower-cased before ".p7m" is removed.

@@ -346,7 +346,7 @@ namespace AcciseAuto {
 
         private bool PreparaNomeFlusso() {
             bool esito = false;
-            int numeroDocumento = 0;
+            int NumeroProgressivoFile = 0;
             NomeCompletoFlusso = "";
             try {
                 // Tries sequence numbers 01 to 98 and takes the first name not already in the
@@ -357,7 +357,7 @@ namespace AcciseAuto {
                     string NomeFile = CodiceUA + DataElaborazione.ToString("MMdd") + ESTENSIONE_INVIO + i.ToString("00");
                     if (System.IO.File.Exists(System.IO.Path.Combine(CartellaDestinazione, NomeFile)) == false) {
                         NomeCompletoFlusso = System.IO.Path.Combine(CartellaDestinazione, NomeFile);
-                        numeroDocumento = i;
+                        NumeroProgressivoFile = i;
                         break;
                     }
                 }
@@ -368,9 +368,9 @@ namespace AcciseAuto {
                     NomeFlussoSenzaEstensione = System.IO.Path.GetFileNameWithoutExtension(NomeFlusso);
                     // The reply and outcome names reuse the base name and the sequence number.
                     // Example: "ABCD0305.C01" gives "ABCD0305.D01.p7m" and "ABCD0305.J01.p7m".
-                    NomeFlussoP7M_RISPOSTA = NomeFlussoSenzaEstensione + ESTENSIONE_RISPOSTA + numeroDocumento.ToString("00") + ESTENSIONE_FIRMA;
+                    NomeFlussoP7M_RISPOSTA = NomeFlussoSenzaEstensione + ESTENSIONE_RISPOSTA + NumeroProgressivoFile.ToString("00") + ESTENSIONE_FIRMA;
                     NomeCompletoFlussoP7M_RISPOSTA = System.IO.Path.Combine(CartellaDestinazione, NomeFlussoP7M_RISPOSTA);
-                    NomeFlussoP7M_ESITO = NomeFlussoSenzaEstensione + ESTENSIONE_ESITO + numeroDocumento.ToString("00") + ESTENSIONE_FIRMA;
+                    NomeFlussoP7M_ESITO = NomeFlussoSenzaEstensione + ESTENSIONE_ESITO + NumeroProgressivoFile.ToString("00") + ESTENSIONE_FIRMA;
                     NomeCompletoFlussoP7M_ESITO = System.IO.Path.Combine(CartellaDestinazione, NomeFlussoP7M_ESITO);
                     // The local outcome path is the outcome file name in lower case with ".p7m"
                     // removed, for example "...\abcd0305.j01", in the same folder.
