@@ -120,7 +120,7 @@ namespace AcciseAuto
         {
             // Only the exact, case-sensitive string "REALE" selects the real environment. Any
             // other value, including null, targets the test environment.
-            AmbienteReale = pAmbienteReale == "REALE" ? true : false;
+            AmbienteReale = pAmbienteReale == "REALE";
             // Taken once at construction. The file name and its counter both use this date, so an
             // instance kept past midnight keeps numbering under the previous day.
             DataElaborazione = DateTime.Today;

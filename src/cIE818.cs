@@ -540,7 +540,7 @@ namespace AcciseAuto {
             // starting at 001, the reason code, the extra text, and its language. The language is
             // written only if the text is not blank.
             if ((ele.DettagliRicevimento.Count != 0) && (ele.DettagliRicevimento[0].MotiviInsoddisfazione.Count > 0)) {
-                for (int i = 0, loopTo = ele.DettagliRicevimento[0].MotiviInsoddisfazione.Count - 1; i <= loopTo; i++) {
+                for (int i = 0; i <= ele.DettagliRicevimento[0].MotiviInsoddisfazione.Count - 1; i++) {
                     str.Append("Q");
                     str.Append("\t");
                     str.Append((i + 1).ToString().PadLeft(3, '0'));
@@ -595,7 +595,7 @@ namespace AcciseAuto {
             str.Append(ele.MotiviInsoddisfazione.Count.ToString().PadLeft(3, '0')); //AI
             str.Append("\t");
             if (ele.MotiviInsoddisfazione.Count > 0) {
-                for (int i = 0, loopTo = ele.MotiviInsoddisfazione.Count - 1; i <= loopTo; i++) {
+                for (int i = 0; i <= ele.MotiviInsoddisfazione.Count - 1; i++) {
                     str.Append("Q");
                     str.Append("\t");
                     str.Append((i + 1).ToString().PadLeft(3, '0'));
