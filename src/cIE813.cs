@@ -93,7 +93,7 @@ namespace AcciseAuto
         private string ELENCO_UM_SCATOLE;
         //FINE VARIABILI DA TABELLA
 
-        public string MessaggioRitorno { get; set; } // VISTO
+        public string MessaggioRitorno { get; set; }
         public string CodiceDitta { get; set; }
 
         public cCambioDestinazione CambioDestinazione { get; set; }
@@ -113,7 +113,7 @@ namespace AcciseAuto
         {
             AmbienteReale = pAmbienteReale == "REALE";
             DataElaborazione = System.DateTime.Today;
-            MessaggioRitorno = ""; // VISTO
+            MessaggioRitorno = "";
             NumeroRecord = 0;
             CambioDestinazione = new cCambioDestinazione();
             ConnessioneArcproc = pConnessioneArcproc;
@@ -241,14 +241,14 @@ namespace AcciseAuto
             {
                 if (String.IsNullOrEmpty(CARTELLADESTINAZIONE))
                 {
-                    MessaggioRitorno = MessaggioRitorno + "Manca la cartella di destinazione" + Environment.NewLine; // VISTO
+                    MessaggioRitorno = MessaggioRitorno + "Manca la cartella di destinazione" + Environment.NewLine;
                     Risultato = false;
                 }
                 // An empty folder fails both this check and the one above, so the same message
                 // appears twice. CartellaDestinazione is set only when the folder exists.
                 if (!Directory.Exists(CARTELLADESTINAZIONE))
                 {
-                    MessaggioRitorno = MessaggioRitorno + "Manca la cartella di destinazione" + Environment.NewLine; // VISTO
+                    MessaggioRitorno = MessaggioRitorno + "Manca la cartella di destinazione" + Environment.NewLine;
                     Risultato = false;
                 }
                 else
@@ -257,7 +257,7 @@ namespace AcciseAuto
                 }
                 if (String.IsNullOrEmpty(SPEDITORECFPIVA))
                 {
-                    MessaggioRitorno = MessaggioRitorno + "Manca il codice fiscale/partita iva dell'utente abilitato (speditore). " + Environment.NewLine; // VISTO
+                    MessaggioRitorno = MessaggioRitorno + "Manca il codice fiscale/partita iva dell'utente abilitato (speditore). " + Environment.NewLine;
                     Risultato = false;
                 }
                 else
@@ -265,7 +265,7 @@ namespace AcciseAuto
 
                 if (String.IsNullOrEmpty(SPEDITOREACCISA))
                 {
-                    MessaggioRitorno = MessaggioRitorno + "Manca il codice accisa dell'utente abilitato (speditore). " + Environment.NewLine; // VISTO
+                    MessaggioRitorno = MessaggioRitorno + "Manca il codice accisa dell'utente abilitato (speditore). " + Environment.NewLine;
                     Risultato = false;
                 }
                 else
@@ -276,7 +276,7 @@ namespace AcciseAuto
 
                 if (String.IsNullOrEmpty(CODICEUA))
                 {
-                    MessaggioRitorno = MessaggioRitorno + "Manca il codice dell'utente abilitato. " + Environment.NewLine; // VISTO
+                    MessaggioRitorno = MessaggioRitorno + "Manca il codice dell'utente abilitato. " + Environment.NewLine;
                     Risultato = false;
                 }
 
@@ -285,7 +285,7 @@ namespace AcciseAuto
                 // length message instead of throwing.
                 if ((CODICEUA ?? "").Length != 4)
                 {
-                    MessaggioRitorno = MessaggioRitorno + "Lunghezza errata codice utente abilitato. Deve essere di 4 caratteri. " + Environment.NewLine; // VISTO
+                    MessaggioRitorno = MessaggioRitorno + "Lunghezza errata codice utente abilitato. Deve essere di 4 caratteri. " + Environment.NewLine;
                     Risultato = false;
                 }
                 else
@@ -293,7 +293,7 @@ namespace AcciseAuto
 
                 if (String.IsNullOrEmpty(SEZIONEDOGANALE))
                 {
-                    MessaggioRitorno = MessaggioRitorno + "Manca il codice sezione doganale. " + Environment.NewLine; // VISTO
+                    MessaggioRitorno = MessaggioRitorno + "Manca il codice sezione doganale. " + Environment.NewLine;
                     Risultato = false;
                 }
                 else
@@ -301,7 +301,7 @@ namespace AcciseAuto
 
                 if (String.IsNullOrEmpty(UFFICIODOGANALE))
                 {
-                    MessaggioRitorno = MessaggioRitorno + "Manca il codice ufficio doganale. " + Environment.NewLine; // VISTO
+                    MessaggioRitorno = MessaggioRitorno + "Manca il codice ufficio doganale. " + Environment.NewLine;
                     Risultato = false;
                 }
                 else
@@ -309,7 +309,7 @@ namespace AcciseAuto
 
                 if (String.IsNullOrEmpty(SPEDITOREDENOMINAZIONE))
                 {
-                    MessaggioRitorno = MessaggioRitorno + "Manca la denominazione dello speditore. " + Environment.NewLine; // VISTO
+                    MessaggioRitorno = MessaggioRitorno + "Manca la denominazione dello speditore. " + Environment.NewLine;
                     Risultato = false;
                 }
                 else
@@ -317,7 +317,7 @@ namespace AcciseAuto
 
                 if (String.IsNullOrEmpty(SPEDITOREINDIRIZZO))
                 {
-                    MessaggioRitorno = MessaggioRitorno + "Manca l'indirizzo dello speditore. " + Environment.NewLine; // VISTO
+                    MessaggioRitorno = MessaggioRitorno + "Manca l'indirizzo dello speditore. " + Environment.NewLine;
                     Risultato = false;
                 }
                 else
@@ -325,7 +325,7 @@ namespace AcciseAuto
 
                 if (String.IsNullOrEmpty(SPEDITORENUMEROCIVICO))
                 {
-                    MessaggioRitorno = MessaggioRitorno + "Manca il numero civico dello speditore. " + Environment.NewLine; // VISTO
+                    MessaggioRitorno = MessaggioRitorno + "Manca il numero civico dello speditore. " + Environment.NewLine;
                     Risultato = false;
                 }
                 else
@@ -333,7 +333,7 @@ namespace AcciseAuto
 
                 if (String.IsNullOrEmpty(SPEDITORECAP))
                 {
-                    MessaggioRitorno = MessaggioRitorno + "Manca il CAP dello speditore. " + Environment.NewLine; // VISTO
+                    MessaggioRitorno = MessaggioRitorno + "Manca il CAP dello speditore. " + Environment.NewLine;
                     Risultato = false;
                 }
                 else
@@ -341,7 +341,7 @@ namespace AcciseAuto
 
                 if (String.IsNullOrEmpty(SPEDITORELOCALITA))
                 {
-                    MessaggioRitorno = MessaggioRitorno + "Manca la città dello speditore. " + Environment.NewLine; // VISTO
+                    MessaggioRitorno = MessaggioRitorno + "Manca la città dello speditore. " + Environment.NewLine;
                     Risultato = false;
                 }
                 else
@@ -349,7 +349,7 @@ namespace AcciseAuto
 
                 if (String.IsNullOrEmpty(LUOGOSPEDACCISA))
                 {
-                    MessaggioRitorno = MessaggioRitorno + "Manca il codice accisa del luogo spedizione. " + Environment.NewLine; // VISTO
+                    MessaggioRitorno = MessaggioRitorno + "Manca il codice accisa del luogo spedizione. " + Environment.NewLine;
                     Risultato = false;
                 }
                 else
@@ -357,7 +357,7 @@ namespace AcciseAuto
 
                 if (String.IsNullOrEmpty(LUOGOSPEDDENOMINAZIONE))
                 {
-                    MessaggioRitorno = MessaggioRitorno + "Manca la denominazione del luogo spedizione. " + Environment.NewLine; // VISTO
+                    MessaggioRitorno = MessaggioRitorno + "Manca la denominazione del luogo spedizione. " + Environment.NewLine;
                     Risultato = false;
                 }
                 else
@@ -365,7 +365,7 @@ namespace AcciseAuto
 
                 if (String.IsNullOrEmpty(LUOGOSPEDINDIRIZZO))
                 {
-                    MessaggioRitorno = MessaggioRitorno + "Manca l'indirizzo del luogo spedizione. " + Environment.NewLine; // VISTO
+                    MessaggioRitorno = MessaggioRitorno + "Manca l'indirizzo del luogo spedizione. " + Environment.NewLine;
                     Risultato = false;
                 }
                 else
@@ -373,7 +373,7 @@ namespace AcciseAuto
 
                 if (String.IsNullOrEmpty(LUOGOSPEDNUMEROCIVICO))
                 {
-                    MessaggioRitorno = MessaggioRitorno + "Manca il numero civico del luogo spedizione. " + Environment.NewLine; // VISTO
+                    MessaggioRitorno = MessaggioRitorno + "Manca il numero civico del luogo spedizione. " + Environment.NewLine;
                     Risultato = false;
                 }
                 else
@@ -381,7 +381,7 @@ namespace AcciseAuto
 
                 if (String.IsNullOrEmpty(LUOGOSPEDCAP))
                 {
-                    MessaggioRitorno = MessaggioRitorno + "Manca il CAP del luogo spedizione. " + Environment.NewLine; // VISTO
+                    MessaggioRitorno = MessaggioRitorno + "Manca il CAP del luogo spedizione. " + Environment.NewLine;
                     Risultato = false;
                 }
                 else
@@ -389,7 +389,7 @@ namespace AcciseAuto
 
                 if (String.IsNullOrEmpty(LUOGOSPEDLOCALITA))
                 {
-                    MessaggioRitorno = MessaggioRitorno + "Manca la città del luogo spedizione. " + Environment.NewLine; // VISTO
+                    MessaggioRitorno = MessaggioRitorno + "Manca la città del luogo spedizione. " + Environment.NewLine;
                     Risultato = false;
                 }
                 else
@@ -402,7 +402,7 @@ namespace AcciseAuto
 
                 if (String.IsNullOrEmpty(TIPOIMBALLAGGIO))
                 {
-                    MessaggioRitorno = MessaggioRitorno + "Manca il tipo imballaggio per gli articoli. " + Environment.NewLine; // VISTO
+                    MessaggioRitorno = MessaggioRitorno + "Manca il tipo imballaggio per gli articoli. " + Environment.NewLine;
                     Risultato = false;
                 }
                 else
@@ -410,7 +410,7 @@ namespace AcciseAuto
 
                 if (String.IsNullOrEmpty(UTENTETELEMATICO))
                 {
-                    MessaggioRitorno = MessaggioRitorno + "Manca il nome utente per l'accesso al sistema telematico dell'Agenzia. " + Environment.NewLine; // VISTO
+                    MessaggioRitorno = MessaggioRitorno + "Manca il nome utente per l'accesso al sistema telematico dell'Agenzia. " + Environment.NewLine;
                     Risultato = false;
                 }
                 else
@@ -418,7 +418,7 @@ namespace AcciseAuto
 
                 if (String.IsNullOrEmpty(PASSWORDTELEMATICO))
                 {
-                    MessaggioRitorno = MessaggioRitorno + "Manca la password per l'accesso al sistema telematico dell'Agenzia. " + Environment.NewLine; // VISTO
+                    MessaggioRitorno = MessaggioRitorno + "Manca la password per l'accesso al sistema telematico dell'Agenzia. " + Environment.NewLine;
                     Risultato = false;
                 }
                 else
@@ -427,7 +427,7 @@ namespace AcciseAuto
                 // The certificate file must exist on disk, not just be named.
                 if (String.IsNullOrEmpty(FILECERTIFICATO) || !File.Exists(FILECERTIFICATO))
                 {
-                    MessaggioRitorno = MessaggioRitorno + "Manca il file certificato (P12) per la firma dei file. " + Environment.NewLine; // VISTO
+                    MessaggioRitorno = MessaggioRitorno + "Manca il file certificato (P12) per la firma dei file. " + Environment.NewLine;
                     Risultato = false;
                 }
                 else
@@ -435,7 +435,7 @@ namespace AcciseAuto
 
                 if (String.IsNullOrEmpty(PASSWORDKEYSTORE))
                 {
-                    MessaggioRitorno = MessaggioRitorno + "Manca la password per la firma dei file. " + Environment.NewLine; // VISTO
+                    MessaggioRitorno = MessaggioRitorno + "Manca la password per la firma dei file. " + Environment.NewLine;
                     Risultato = false;
                 }
                 else
@@ -444,7 +444,7 @@ namespace AcciseAuto
             catch (Exception ex)
             {
                 Risultato = false;
-                MessaggioRitorno = MessaggioRitorno + "Errore ControllaParametri: " + ex.Message + Environment.NewLine + ex.StackTrace + Environment.NewLine; // VISTO
+                MessaggioRitorno = MessaggioRitorno + "Errore ControllaParametri: " + ex.Message + Environment.NewLine + ex.StackTrace + Environment.NewLine;
             }
             return Risultato;
         }
@@ -502,13 +502,13 @@ namespace AcciseAuto
                 else
                 {
                     Risultato = false;
-                    MessaggioRitorno = MessaggioRitorno + "Errore PreparaNomeFlusso: troppi file nello stesso giorno." + Environment.NewLine; // VISTO
+                    MessaggioRitorno = MessaggioRitorno + "Errore PreparaNomeFlusso: troppi file nello stesso giorno." + Environment.NewLine;
                 }
             }
             catch (Exception ex)
             {
                 Risultato = false;
-                MessaggioRitorno = MessaggioRitorno + "Errore PreparaNomeFlusso: " + ex.Message + Environment.NewLine + ex.StackTrace + Environment.NewLine; // VISTO
+                MessaggioRitorno = MessaggioRitorno + "Errore PreparaNomeFlusso: " + ex.Message + Environment.NewLine + ex.StackTrace + Environment.NewLine;
             }
             return Risultato;
         }
@@ -551,7 +551,7 @@ namespace AcciseAuto
             catch (Exception ex)
             {
                 Risultato = false;
-                MessaggioRitorno = MessaggioRitorno + "Errore PreparaFlusso: " + ex.Message + Environment.NewLine + ex.StackTrace + Environment.NewLine; // VISTO
+                MessaggioRitorno = MessaggioRitorno + "Errore PreparaFlusso: " + ex.Message + Environment.NewLine + ex.StackTrace + Environment.NewLine;
             }
             return Risultato;
         }
@@ -825,7 +825,7 @@ namespace AcciseAuto
             catch (Exception ex)
             {
                 Risultato = false;
-                MessaggioRitorno = MessaggioRitorno + "Errore FirmaFlusso: " + ex.Message + Environment.NewLine + ex.StackTrace + Environment.NewLine; // VISTO
+                MessaggioRitorno = MessaggioRitorno + "Errore FirmaFlusso: " + ex.Message + Environment.NewLine + ex.StackTrace + Environment.NewLine;
             }
             return Risultato;
         }
@@ -884,26 +884,26 @@ namespace AcciseAuto
                             if (!elabrisposta)
                             {
                                 Risultato = false;
-                                MessaggioRitorno = "Errore trasmissione: Controllare esito sul sito. " + Environment.NewLine + Dogane.ElaboraFileRisposta(NomeFlussoP7M_RISPOSTA, NomeCompletoFlussoP7M_RISPOSTA) + Environment.NewLine; // VISTO
+                                MessaggioRitorno = "Errore trasmissione: Controllare esito sul sito. " + Environment.NewLine + Dogane.ElaboraFileRisposta(NomeFlussoP7M_RISPOSTA, NomeCompletoFlussoP7M_RISPOSTA) + Environment.NewLine;
                             }
                         }
                         else
                         {
                             Risultato = false;
-                            MessaggioRitorno = MessaggioRitorno + "Errore InviaFlusso: " + s; // VISTO
+                            MessaggioRitorno = MessaggioRitorno + "Errore InviaFlusso: " + s;
                         }
                     }
                     else
                     {
                         Risultato = false;
-                        MessaggioRitorno = MessaggioRitorno + "Errore InviaFlusso: " + RetSend; // VISTO
+                        MessaggioRitorno = MessaggioRitorno + "Errore InviaFlusso: " + RetSend;
                     }
                 }
             }
             catch (Exception ex)
             {
                 Risultato = false;
-                MessaggioRitorno = MessaggioRitorno + "Errore InviaFlusso: " + ex.Message + "\r\n" + ex.StackTrace; // VISTO
+                MessaggioRitorno = MessaggioRitorno + "Errore InviaFlusso: " + ex.Message + "\r\n" + ex.StackTrace;
             }
             return Risultato;
         }
