@@ -1999,17 +1999,17 @@ namespace AcciseAuto
                 // false without a message.
                 if (File.Exists(NomeCompletoFlussoP7M))
                 {
-                    string rt = ConnessioneDogane.InviaFile(NomeFlussoP7M, NomeCompletoFlussoP7M);
-                    string tr;
-                    if (rt.ToLower() == "caricato con successo.")
+                    string Ritorno = ConnessioneDogane.InviaFile(NomeFlussoP7M, NomeCompletoFlussoP7M);
+                    string RitornoLog;
+                    if (Ritorno.ToLower() == "caricato con successo.")
                     {
                         //Controlla la risposta di ritorno del log
-                        tr = ConnessioneDogane.getlog();
+                        RitornoLog = ConnessioneDogane.getlog();
                         //Controlla se è andato tutto bene
-                        if (tr == "" | tr.ToLower().Contains("file inesistente") | tr.ToLower().Contains("fuori formato"))
+                        if (RitornoLog == "" | RitornoLog.ToLower().Contains("file inesistente") | RitornoLog.ToLower().Contains("fuori formato"))
                         {
                             //Aspetta che il dato sia elaborato
-                            bool ViaggioCompletato = false;
+                            bool EsitoTrovato = false;
                             // The outcome file is polled up to 10 times, 2 seconds apart, so about
                             // 20 seconds. After that the response file is read and the run is
                             // reported as failed, asking the user to check the outcome on the
@@ -2023,12 +2023,12 @@ namespace AcciseAuto
                                     // replaces MessaggioRitorno.
                                     Esito = ConnessioneDogane.ElaboraFileEsito(NomeFlussoP7M_ESITO, NomeCompletoFlusso_ESITO, CodiceUA, out string ResultMessage);
                                     MessaggioRitorno = ResultMessage;
-                                    ViaggioCompletato = true;
+                                    EsitoTrovato = true;
                                     break;
                                 }
                                 Thread.Sleep(2000);
                             }
-                            if (!ViaggioCompletato)
+                            if (!EsitoTrovato)
                             {
                                 Esito = false;
                                 MessaggioRitorno = "Errore trasmissione: Controllare esito sul sito. " + Environment.NewLine + ConnessioneDogane.ElaboraFileRisposta(NomeFlussoP7M_RISPOSTA, NomeCompletoFlussoP7M_RISPOSTA) + Environment.NewLine;
@@ -2037,13 +2037,13 @@ namespace AcciseAuto
                         else
                         {
                             Esito = false;
-                            MessaggioRitorno += "Errore InviaFlusso: " + tr;
+                            MessaggioRitorno += "Errore InviaFlusso: " + RitornoLog;
                         }
                     }
                     else
                     {
                         Esito = false;
-                        MessaggioRitorno += "Errore InviaFlusso: " + rt;
+                        MessaggioRitorno += "Errore InviaFlusso: " + Ritorno;
                     }
                 }
             }

@@ -514,17 +514,17 @@ namespace AcciseAuto
             bool Esito = false;
             try
             {
-                cServiziDogane cf = new cServiziDogane(UtenteTelematico, PasswordTelematico, AmbienteReale);
+                cServiziDogane ConnessioneDogane = new cServiziDogane(UtenteTelematico, PasswordTelematico, AmbienteReale);
                 // If the signed file is missing, nothing is sent and Esito stays false with no
                 // message added.
                 if (File.Exists(NomeCompletoFlussoP7M))
                 {
                     // The exact success text is compared case-insensitively. Any other reply,
                     // including a longer or reworded one, counts as a failure.
-                    string Messaggio = cf.InviaFile(NomeFlussoP7M, NomeCompletoFlussoP7M);
+                    string Messaggio = ConnessioneDogane.InviaFile(NomeFlussoP7M, NomeCompletoFlussoP7M);
                     if (Messaggio.ToLower() == "caricato con successo.")
                     {
-                        string Log = cf.getlog();
+                        string Log = ConnessioneDogane.getlog();
                         // The upload is treated as accepted when the log is empty or contains one
                         // of these two phrases. Any other log text is reported as an error. The
                         // non-short-circuit | calls ToLower even when Log is empty, which is fine
@@ -537,14 +537,14 @@ namespace AcciseAuto
                             // first listing that contains the expected ".J" name.
                             for (int cont = 0; cont < 10; cont++)
                             {
-                                string Lst = cf.ls(NomeFlussoSenzaEstensione + ".*");
+                                string Lst = ConnessioneDogane.ls(NomeFlussoSenzaEstensione + ".*");
 
                                 if (Lst.Contains(NomeFlussoP7M_ESITO))
                                 {
                                     string MessaggioFile;
                                     // On success, MessaggioRitorno is replaced, not appended to,
                                     // so earlier text is dropped.
-                                    Esito = cf.ElaboraFileEsito(NomeFlussoP7M_ESITO, NomeCompletoFlusso_ESITO, CodiceUA, out MessaggioFile);
+                                    Esito = ConnessioneDogane.ElaboraFileEsito(NomeFlussoP7M_ESITO, NomeCompletoFlusso_ESITO, CodiceUA, out MessaggioFile);
                                     MessaggioRitorno = MessaggioFile;
 
                                     TrovatoEsito = true;
@@ -557,7 +557,7 @@ namespace AcciseAuto
                                 Esito = false;
                                 // When no outcome appears in time, the reply (".D") file is
                                 // fetched instead and its text is returned alongside the error.
-                                MessaggioRitorno = "Errore trasmissione: Controllare esito sul sito. " + Environment.NewLine + cf.ElaboraFileRisposta(NomeFlussoP7M_RISPOSTA, NomeCompletoFlussoP7M_RISPOSTA) + Environment.NewLine;
+                                MessaggioRitorno = "Errore trasmissione: Controllare esito sul sito. " + Environment.NewLine + ConnessioneDogane.ElaboraFileRisposta(NomeFlussoP7M_RISPOSTA, NomeCompletoFlussoP7M_RISPOSTA) + Environment.NewLine;
                             }
                         }
                         else

@@ -683,10 +683,10 @@ namespace AcciseAuto
                 // If the signed file is missing, nothing is uploaded and the method returns false.
                 if (File.Exists(NomeCompletoFlussoP7M))
                 {
-                    string ret1 = sd.InviaFile(NomeFlussoP7M, NomeCompletoFlussoP7M);
+                    string Ritorno = sd.InviaFile(NomeFlussoP7M, NomeCompletoFlussoP7M);
                     // The upload counts as accepted only when the returned text matches this
                     // message, ignoring case.
-                    if (ret1.ToLower() == "caricato con successo.")
+                    if (Ritorno.ToLower() == "caricato con successo.")
                     {
                         string Retlog = "";
                         Retlog = sd.getlog();
@@ -731,7 +731,7 @@ namespace AcciseAuto
                     else
                     {
                         Ret = false;
-                        MessaggioRitorno += "Errore InviaFlusso: " + ret1;
+                        MessaggioRitorno += "Errore InviaFlusso: " + Ritorno;
                     }
                 }
             }
