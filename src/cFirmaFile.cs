@@ -3,10 +3,6 @@ using AcciseAuto.ModelDB;
 using System;
 using System.IO;
 using System.Linq;
-using System.Linq.Expressions;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
-using System.Windows.Forms;
 using AcciseAuto.Properties;
 
 namespace AcciseAuto

@@ -4,7 +4,6 @@ using System.Text;
 using System.ServiceModel;
 using System.Threading;
 using System.Windows.Forms;
-using AcciseAuto.TelematicoProva;
 using TPW = AcciseAuto.TelematicoProva;
 using TRW = AcciseAuto.TelematicoReale;
 
