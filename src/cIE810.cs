@@ -679,21 +679,20 @@ namespace AcciseAuto
          
             try
             {
-                cServiziDogane sd = new cServiziDogane(this.UtenteTelematico, this.PasswordTelematico, AmbienteReale);
+                cServiziDogane ConnessioneDogane = new cServiziDogane(this.UtenteTelematico, this.PasswordTelematico, AmbienteReale);
                 // If the signed file is missing, nothing is uploaded and the method returns false.
                 if (File.Exists(NomeCompletoFlussoP7M))
                 {
-                    string Ritorno = sd.InviaFile(NomeFlussoP7M, NomeCompletoFlussoP7M);
+                    string Ritorno = ConnessioneDogane.InviaFile(NomeFlussoP7M, NomeCompletoFlussoP7M);
                     // The upload counts as accepted only when the returned text matches this
                     // message, ignoring case.
                     if (Ritorno.ToLower() == "caricato con successo.")
                     {
-                        string Retlog = "";
-                        Retlog = sd.getlog();
+                        string RitornoLog = ConnessioneDogane.getlog();
                         // Upload continues only when the log is empty or contains one of these two
                         // phrases. Any other log text is treated as an error and is appended to
                         // the message.
-                        if (Retlog == "" || Retlog.ToLower().Contains("file inesistente") || Retlog.ToLower().Contains("fuori formato"))
+                        if (RitornoLog == "" || RitornoLog.ToLower().Contains("file inesistente") || RitornoLog.ToLower().Contains("fuori formato"))
                         {
                             bool EsitoAcquisito = false;
                             // Polls the remote listing up to 10 times, 2 seconds apart, about 20
@@ -702,12 +701,12 @@ namespace AcciseAuto
                             {
                                 // The listing pattern uses the stem, so it matches the outgoing,
                                 // response and outcome files of this counter.
-                                string Lista = sd.ls(NomeFlussoSenzaEstensione + ".*");
+                                string Lista = ConnessioneDogane.ls(NomeFlussoSenzaEstensione + ".*");
                                 if (Lista.Contains(NomeFlussoP7M_ESITO))
                                 {
-                                    string tmpErrMsg;
-                                    Ret = sd.ElaboraFileEsito(NomeFlussoP7M_ESITO, NomeCompletoFlusso_ESITO, this.CodiceUA,  out tmpErrMsg);
-                                    MessaggioRitorno = tmpErrMsg;
+                                    string MessaggioEsito;
+                                    Ret = ConnessioneDogane.ElaboraFileEsito(NomeFlussoP7M_ESITO, NomeCompletoFlusso_ESITO, this.CodiceUA,  out MessaggioEsito);
+                                    MessaggioRitorno = MessaggioEsito;
                                     EsitoAcquisito = true;
                                     break;
                                 }
@@ -719,13 +718,13 @@ namespace AcciseAuto
                             if (!EsitoAcquisito)
                             {
                                 Ret = false;
-                                MessaggioRitorno = "Errore trasmissione: Controllare esito sul sito. " + Environment.NewLine + sd.ElaboraFileRisposta(NomeFlussoP7M_RISPOSTA, NomeCompletoFlussoP7M_RISPOSTA) + Environment.NewLine;
+                                MessaggioRitorno = "Errore trasmissione: Controllare esito sul sito. " + Environment.NewLine + ConnessioneDogane.ElaboraFileRisposta(NomeFlussoP7M_RISPOSTA, NomeCompletoFlussoP7M_RISPOSTA) + Environment.NewLine;
                             }
                         }
                         else
                         {
                             Ret = false;
-                            MessaggioRitorno += "Errore InviaFlusso: " + Retlog;
+                            MessaggioRitorno += "Errore InviaFlusso: " + RitornoLog;
                         }
                     }
                     else

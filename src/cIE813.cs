@@ -852,8 +852,8 @@ namespace AcciseAuto
                     string RetSend = Dogane.InviaFile(NomeFlussoP7M, NomeCompletoFlussoP7M);
                     if (RetSend.ToLower() == "caricato con successo.")
                     {
-                        string s = Dogane.getlog();
-                        if (s == "" || s.ToLower().Contains("file inesistente") || s.ToLower().Contains("fuori formato")) // fuori formato lo aggiungo io, non mi ricordo perchè ma non segnalava l'errore
+                        string RitornoLog = Dogane.getlog();
+                        if (RitornoLog == "" || RitornoLog.ToLower().Contains("file inesistente") || RitornoLog.ToLower().Contains("fuori formato")) // fuori formato lo aggiungo io, non mi ricordo perchè ma non segnalava l'errore
                         {
                             bool elabrisposta = false;
                             // Lists the server files up to 10 times, 2 seconds apart, so it waits
@@ -890,7 +890,7 @@ namespace AcciseAuto
                         else
                         {
                             Risultato = false;
-                            MessaggioRitorno = MessaggioRitorno + "Errore InviaFlusso: " + s;
+                            MessaggioRitorno = MessaggioRitorno + "Errore InviaFlusso: " + RitornoLog;
                         }
                     }
                     else
